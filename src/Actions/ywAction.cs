@@ -2140,7 +2140,7 @@ namespace dmglAction
                             }
                         }
                         //同时删除角色对应的菜单权限中的相关权限
-                        List<dm_qxgl_js_qx> myList = CoreDLL.bDmqxgljsqx.GetModelFilter("000000", " and dxdm='" + SqlValue(model.dxlbdm) + "'");
+                        List<dm_qxgl_js_qx> myList = CoreDLL.bDmqxgljsqx.GetModelFilter("000000", " and dxlbdm='" + SqlValue(model.dxlbdm) + "'");
                         if (myList.Count > 0)
                         {
                             foreach (dm_qxgl_js_qx item in myList)
@@ -3262,6 +3262,7 @@ namespace dmglAction
                             ywry.cjrid = Czy.ryid;
                             add = true;
                         }
+                        ywry.ty = 0;
                         ywry.gdlx = ObjBody["gdlx"] == null ? string.Empty : ObjBody["gdlx"].ToString();
                         ywry.bz = ObjBody["bz"] == null ? string.Empty : ObjBody["bz"].ToString();
                         ywry.last_modified = DateTime.Now;

@@ -850,11 +850,5 @@ namespace dmglAction {
 
         #endregion
 
-        /// <summary>
-        /// SQL字符串值转义
-        /// </summary>
-        private static string SqlValue( string value ) {
-            return value == null ? value : value.Replace( "'", "''" );
-        }
     }
 }

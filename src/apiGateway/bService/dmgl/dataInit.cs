@@ -341,7 +341,7 @@ namespace dmglAction
             {
                 if (!LogWrite.FileExist("STORE", "DWDM_CODE_" + yhid, ".json"))
                 {
-                    values = DbHelper.QueryArr("select dwid as value,dwmc as text,dwid,dqid,dwmc,pybm,dwlb,dwxz,lxr,lxr_dh,lng,lat from " + ConfigSetting._US + ".dbo.dm_dwdm where zt=0 and syzt=0 and yhid='" + SafeSql(yhid) + "' order by dqid asc");
+                    values = DbHelper.QueryArr("select dwid as value,dwmc as text,dwid,dqid,dwmc,pybm,dwlb,dwxz,lxr,lxr_dh,lng,lat from " + ConfigSetting._US + ".dbo.dm_dwdm where zt=0 and syzt=1 and yhid='" + SafeSql(yhid) + "' order by dqid asc");
                     LogWrite.FileCreate("STORE", JsonConvert.SerializeObject(values), ("DWDM_CODE_" + yhid), (".json"));
                 }
                 else

@@ -16,7 +16,7 @@ using SMHelper;
 namespace dmglAction
 {
 
-    public class userAction
+    public partial class userAction
     {
         defaultParame _p;
         JObject ObjResult;
@@ -265,11 +265,11 @@ namespace dmglAction
                         {
                             yyInStr += "'" + dr["yyid"].ToString() + "',";
                         }
-                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select * from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyInStr.TrimEnd(',') + ") and zt=0");
+                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select '" + yi.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyInStr.TrimEnd(',') + ") and zt=0");
                         #endregion
                         #region 数据字典
-                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_lb select yhid,zdlbid,yyid,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");
-                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_xm select yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_xm where ptzd=0 and zt=0 and ty=0");
+                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_lb select '" + yi.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");
+                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_xm select '" + yi.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_xm where ptzd=0 and zt=0 and ty=0");
                         #endregion
                         #endregion
                     }
@@ -627,7 +627,7 @@ namespace dmglAction
                                 M.zt = 1;
                                 M.last_modified = DateTime.Now;
                                 als.Add(bDmdwdm.UpdateSql(M));
-                                als.Add("update " + ConfigSetting._US + ".dbo.dm_dw_rydm set dwid_f='" + M.dwid_f + "' where dwid_f='" + M.dwid + "'");
+                                als.Add("update " + ConfigSetting._US + ".dbo.dm_dwdm set dwid_f='" + M.dwid_f + "' where dwid_f='" + M.dwid + "'");
 
                                 als.Add("update " + ConfigSetting._US + ".dbo.dm_dw_rydm set zt=1 where dwid='" + M.dwid + "'");
                                 als.Add("update " + ConfigSetting._US + ".dbo.dm_dw_bmdm set zt=1 where dwid='" + M.dwid + "'");

@@ -568,7 +568,7 @@ namespace dmglAction
                                 gd.gdlx = "注册";
                                 gd.gdrq = System.DateTime.Now;
                                 gd.gdtitle = yhz.yhzmc+"注册申请工单";
-                                gd.gdlr = licenseAgreement.ToString();
+                                gd.gdlr = licenseAgreement["xkxy"].ToString();
                                 gd.tjyhid = yhz.yhid;
                                 gd.tjyhmc = yhz.yhzmc;
                                 gd.tjdwid = Czy.dwid;
