@@ -55,6 +55,17 @@ namespace AuthHelper
         }
 
         /// <summary>
+        /// 用户组可使用的应用（SQL条件）：平台用户组000000不限，其他用户组为基础应用100及序列号许可且未过期的应用
+        /// </summary>
+        /// <param name="yhid">用户组（SQL表达式：列名或带引号的值）</param>
+        /// <param name="yyid">应用ID（SQL表达式）</param>
+        public static string yyScope(string yhid, string yyid)
+        {
+            string us = ConfigSetting._US;
+            return "(" + yhid + "='000000' or " + yyid + "='100' or " + yyid + " in (select mx.yyid from " + us + ".dbo.sj_xlh xlh inner join " + us + ".dbo.sj_xlh_yymx mx on mx.yhid=xlh.yhid and mx.zt=0 and mx.ty=0 and mx.exptime>GETDATE() where xlh.yhid=" + yhid + " and xlh.zt=0))";
+        }
+
+        /// <summary>
         /// 用户组序列号许可且未过期的应用：yyid,yymc,yycx,exptime,icon,url,yysm
         /// </summary>
         public static DataTable xlhYylist(string yhid)
