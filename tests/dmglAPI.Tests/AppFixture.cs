@@ -78,6 +78,21 @@ namespace dmglAPI.Tests
             return await Login(phone, "Abc12345");
         }
 
+        /// <summary>新用户组，平台运维人员为其注册应用（默认基础管理100和智慧教育200）</summary>
+        public async Task<string> LicensedTenant(params string[] apps)
+        {
+            string token = await NewTenant();
+            string yhid = (string)(await Ok("/api/userAction/yhzInfo", new { }, token))["yhid"];
+            await Ok("/api/ywAction/xlhSave", new { yhid, zds = 5, yxq = DateTime.Now.AddMonths(6), yylist = apps.Length > 0 ? apps : new[] { "100", "200" } }, await Admin());
+            return token;
+        }
+
+        /// <summary>直接执行SQL（无维护作业的数据，如人脸设备）</summary>
+        public int Sql(string sql)
+        {
+            return DBCore.DbHelper.ExecuteSql(sql);
+        }
+
         public void Dispose()
         {
             Client.Dispose();

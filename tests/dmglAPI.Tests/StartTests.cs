@@ -44,6 +44,19 @@ namespace dmglAPI.Tests
         }
 
         [Fact]
+        public async Task TenantIsLimitedToItsAppsUntilLicensed()
+        {
+            string token = await app.NewTenant();
+            JObject platform = await app.Post("/api/ywAction/zyySave", new { yyid = "300", yymc = "x", icon = "i", yysm = "s", url = "u" }, token);
+            Assert.Contains("bz_yydm.permit", (string)platform["msg"]);
+            JObject school = await app.Post("/api/userAction/lbSave", new { lbmc = "量表" }, token);
+            Assert.Contains("dm_lb", (string)school["msg"]);
+            string licensed = await app.LicensedTenant();
+            JObject after = await app.Post("/api/userAction/lbSave", new { lbmc = "量表" }, licensed);
+            Assert.DoesNotContain("操作权限", (string)after["msg"]);
+        }
+
+        [Fact]
         public async Task WrongPasswordGetsNoToken()
         {
             Assert.Null(await app.Login(AppFixture.AdminAccount, "wrong"));
