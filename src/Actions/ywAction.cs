@@ -67,7 +67,7 @@ namespace dmglAction
                 }
                 else
                 {
-                    _filter.Append(" and yhid = ''000000'' and CHARINDEX(gdlx,''" + gdlx + "'',0)>=0");
+                    _filter.Append(" and yhid = ''000000'' and CHARINDEX(gdlx,''" + gdlx + "'',0)>0");
                 }
                 gdFilter(ObjBody, _filter);
                 string keyName = "gdid";
@@ -1673,7 +1673,7 @@ namespace dmglAction
                     }
                     else
                     {
-                        model.bmid = "1";
+                        model.bmid = bmid_f == "-1" ? "1" : bmid_f + "01";
                     }
                     model.bmid_f = bmid_f;
                     model.ty = 0;
@@ -3023,8 +3023,8 @@ namespace dmglAction
                         bSjywyybbgl.Update(model);
                         try
                         {
-                            string filepath = model.wjdz.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace("/", "\\");
-                            string file = "";
+                            string filepath = model.wjdz.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "");
+                            string file = filepath;
                             if (File.Exists(file))
                             {
                                 File.Delete(file);
@@ -3994,7 +3994,7 @@ namespace dmglAction
                     model.pid = ObjBody["pid"] == null ? model.pid : Convert.ToString(ObjBody["pid"]);
                     if (add)
                     {
-                        object objnum = DbHelper.GetSingle($"select max(convert(int,id)) from {ConfigSetting._HT}.dbo.dm_zsk_tagtype where pid='{SqlValue(model.pid)}'");
+                        object objnum = DbHelper.GetSingle($"select max(convert(int,id)) from {ConfigSetting._HT}.dbo.dm_zsk_tagtype");
                         if (objnum == null)
                         {
                             model.id = "1";

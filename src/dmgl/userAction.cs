@@ -229,7 +229,7 @@ namespace dmglAction
                                 localmodel.dm = model.dm;
                                 localmodel.mc = model.mc;
                                 localmodel.ty = model.ty;
-                                localmodel.dqz = model.dqz;
+                                localmodel.dqz = _JObj["dqz"] == null ? model.dqz : Convert.ToString(_JObj["dqz"]);
                                 localmodel.last_modified = DateTime.Now;
                                 list.Add(CoreDLL.bDmxtszlocal.InsertUpdateSqlForValue(localmodel));
                             }

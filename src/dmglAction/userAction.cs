@@ -588,11 +588,11 @@ namespace dmglAction
                                     sj_xx_xsxx osj = bSjxxxsxx.GetModel(yhid, dr["xsid"].ToString());
                                     if (osj != null)
                                     {
-                                        if (string.IsNullOrEmpty(osj.pid) && !string.IsNullOrEmpty(dr["fileurl"].ToString()))
+                                        if (!string.IsNullOrEmpty(osj.pid) && !string.IsNullOrEmpty(dr["fileurl"].ToString()))
                                         {
                                             {
                                                 dm_xx_njxx onj = bDmxxnjxx.GetModel(yhid, osj.njid);
-                                                string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace("/", "\\"));
+                                                string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar));
                                                 if (File.Exists(path))
                                                 {
                                                     bool res = faceModel(osj.yhid, onj.mid, osj.fdid, osj.pid);
@@ -633,7 +633,7 @@ namespace dmglAction
                                         {
                                             {
                                                 dm_xx_njxx onj = bDmxxnjxx.GetModel(yhid, osj.njid);
-                                                string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace("/", "\\"));
+                                                string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar));
                                                 if (File.Exists(path))
                                                 {
                                                     {
@@ -699,7 +699,7 @@ namespace dmglAction
                             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                             JObject oj = JObject.Parse(info);
                             string url = oj["url"].ToString();
-                            string zippath = Path.Combine(currentDir, url.Replace("/", "\\"));
+                            string zippath = Path.Combine(currentDir, url.Replace('/', Path.DirectorySeparatorChar));
                             string tempzippath = Path.Combine(currentDir, "files", "zip", "Temp");
                             if (!Directory.Exists(tempzippath))
                             {
@@ -721,7 +721,7 @@ namespace dmglAction
                                     string[] xh = fname.Replace("-", "_").Split('_');
                                     string xm = xh[0];//获取姓名
                                     string xhs = xh[1].Replace(houzhui, "");//获取学号
-                                    File.Move(fullname, path1 + "\\" + fname, true);
+                                    File.Move(fullname, Path.Combine(path1, fname), true);
                                     #region 数据库写入
                                     ArrayList arrlist = new ArrayList();
                                     List<sj_xx_xsxx> Xsxx = bSjxxxsxx.GetModelFilter(yhid, " and bjid='" + EscapeSqlValue(bjid) + "' and xm='" + EscapeSqlValue(xm) + "' and xh='" + EscapeSqlValue(xhs) + "'");
@@ -786,7 +786,7 @@ namespace dmglAction
                                                 {
                                                     {
                                                         dm_xx_njxx onj = bDmxxnjxx.GetModel(yhid, osj.njid);
-                                                        string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace("/", "\\"));
+                                                        string path = Path.Combine(currentDir, dr["fileurl"].ToString().Replace('/', Path.DirectorySeparatorChar));
                                                         if (File.Exists(path))
                                                         {
                                                             string pid = xsFaceAdd(osj.yhid, onj.mid, osj.fdid, dr["fileurl"].ToString(), osj.xsid);

@@ -278,7 +278,7 @@ namespace dmglAction
                         try
                         {
                             //实际删除实体文件
-                            var fullPath = pModel.fileurl.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace("/", "\\");
+                            var fullPath = pModel.fileurl.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace('/', Path.DirectorySeparatorChar);
                             var deleteFile = Path.Combine(fullPath);
                             if (System.IO.File.Exists(deleteFile))
                             {
@@ -309,7 +309,7 @@ namespace dmglAction
         /// 文件上传
         /// </summary>
         /// <param name="file"></param>
-        private static async void FileUploadSave(IFormFile file, string root, string key, string FolderName, string fileNameEx, Action<string> ac)
+        private static void FileUploadSave(IFormFile file, string root, string key, string FolderName, string fileNameEx, Action<string> ac)
         {
             string _url = string.Empty;
             var size = "0";
@@ -344,7 +344,7 @@ namespace dmglAction
                     var filePath = Path.Combine(Path.Combine(root, FolderName), fileName);
                     using (var stream = System.IO.File.Create(filePath))
                     {
-                        await file.CopyToAsync(stream);
+                        file.CopyTo(stream);
                         var sizenumber = file.Length >= 1024 * 1024 ? file.Length / (1024 * 1024) : (file.Length >= 1024 ? file.Length / 1024 : file.Length);
                         var sizeunit = file.Length >= 1024 * 1024 ? "Mb" : (file.Length >= 1024 ? "Kb" : "B");
                         size = sizenumber.ToString("0.00") + sizeunit;

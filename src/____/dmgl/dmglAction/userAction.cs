@@ -99,6 +99,7 @@ namespace dmglAction {
                         _p.msg = "当前班级已存在";
                     }
 
+                    if ( string.IsNullOrEmpty( _p.msg ) ) {
                     if ( IsAdd ) {
                         bDmxxbjxx.Add( xxbj );
                     } else {
@@ -113,6 +114,7 @@ namespace dmglAction {
                     ObjResult.Add( "value", xxbj.bjid );
                     ObjResult.Add( "label", xxbj.bjmc );
                     _p.result = ObjResult;
+                    }
 
                 } else {
                     _p.msg = "无效的年级信息";

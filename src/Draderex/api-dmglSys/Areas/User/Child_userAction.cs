@@ -173,6 +173,8 @@ namespace dmglAction
             try
             {
                 JArray bmArr= arrbmlist(Czy.yhid, Czy.dwid, Czy.bmid);
+                _p.code = StatusCode._ok;
+                _p.result = bmArr;
             }
             catch (Exception ex)
             {

@@ -343,7 +343,7 @@ namespace dmglAction
                                             czy.mm = SMHelper.SMCore.Encrypt(SMHelper.SMCore._t2, _mm);
                                             czy.last_modified = System.DateTime.Now;
                                             list.Add(CoreDLL.bDmqxglczy.UpdateSql(czy));
-                                            list.Add("update " + DBCore.ConfigSetting._AU + ".dbo.sj_registerinfo set userpassword='" + SqlEscape(_mm) + "' where userid='" + czy.userid + "' and yhid='" + czy.yhid + "'");
+                                            list.Add("update " + DBCore.ConfigSetting._AU + ".dbo.sj_registerinfo set userpassword='" + SqlEscape(czy.mm) + "' where userid='" + czy.userid + "' and yhid='" + czy.yhid + "'");
 
                                             DBCore.DbHelper.ExecuteSqlTran(list);
 
