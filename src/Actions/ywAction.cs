@@ -3023,7 +3023,7 @@ namespace dmglAction
                         bSjywyybbgl.Update(model);
                         try
                         {
-                            string filepath = model.wjdz.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "");
+                            string filepath = model.wjdz.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace('/', Path.DirectorySeparatorChar);
                             string file = filepath;
                             if (File.Exists(file))
                             {

@@ -48,7 +48,7 @@ namespace dmglAction
 
                 if (!string.IsNullOrEmpty(def_Sql))
                 {
-                    this.ArrResult = DBCore.DbHelper.QueryArr("select top 30 dqid as value,dqmc as text,xzjbmc,dqfhmc from " + ConfigSetting._US + ".dbo." + "bz_xzdq where dqfhmc like '%" + SqlLiteral(dqmc) + "%' order by dqid,xzjb asc");
+                    this.ArrResult = DBCore.DbHelper.QueryArr("select top 30 dqid as value,dqmc as text,xzjbmc,dqfhmc from " + ConfigSetting._US + ".dbo." + "bz_xzdq where 1=1" + def_Sql + " order by dqid,xzjb asc");
                 }
 
                 this._p.code = OtherHelper.StatusCode._ok;

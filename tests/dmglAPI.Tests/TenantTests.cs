@@ -248,6 +248,7 @@ namespace dmglAPI.Tests
             Assert.Equal("350203", (string)(await Ok("xzdqLoad", new { dqmc = "思明" }, t))["list"].Single()["dqid"]);
             JToken fz = await Ok("xzdqAutoCompare", new { dqmc = "福州" }, t);
             Assert.Equal(new[] { "350100", "350102", "350103" }, fz.Select(d => (string)d["value"]));
+            Assert.Equal(new[] { "350102", "350103" }, (await Ok("xzdqAutoCompare", new { dqmc = "福州", xzjb = "4" }, t)).Select(d => (string)d["value"]));
             JToken next = await app.Ok(D + "xzdqListLoad", new { dqid = "350000" }, t);
             Assert.Equal(new[] { "福州市", "厦门市" }, next.Select(d => (string)d["label"]));
             Assert.False((bool)next[0]["isLeaf"]);

@@ -797,7 +797,7 @@ namespace dmglAction
                 model.keywords = jsonInfo["keywords"] == null ? model.keywords : Convert.ToString(jsonInfo["keywords"]).Replace("；", ";").Replace(",", ";").Replace("，", ";");
                 model.author = jsonInfo["author"] == null ? model.author : Convert.ToString(jsonInfo["author"]);
                 model.tags = jsonInfo["tags"] == null ? model.tags : Convert.ToString(jsonInfo["tags"]);
-                model.tags_id = jsonInfo["tags_id"] == null ? model.tags : Convert.ToString(jsonInfo["tags_id"]);
+                model.tags_id = jsonInfo["tags_id"] == null ? model.tags_id : Convert.ToString(jsonInfo["tags_id"]);
                 if (!string.IsNullOrEmpty(model.tags_id))
                 {
                     dm_zsk_tagtype tmodel = bDmzsktagtype.GetModel("000000", model.tags_id);
