@@ -16,7 +16,7 @@ namespace AuthHelper
         /// <summary>Redis中令牌键的前缀，值为 {"yhid":..,"userid":..,"dwid":..}</summary>
         public const string TokenPrefix = "dmgl_token:";
 
-        static string Sql(string value)
+        internal static string Sql(string value)
         {
             return value == null ? string.Empty : value.Replace("'", "''");
         }
@@ -61,8 +61,17 @@ namespace AuthHelper
         /// <param name="yyid">应用ID（SQL表达式）</param>
         public static string yyScope(string yhid, string yyid)
         {
+            return "(" + yhid + "='000000' or " + yyid + "='100' or " + yyid + " in (" + xlhYyid(yhid) + "))";
+        }
+
+        /// <summary>
+        /// 用户组序列号许可且未过期的应用ID（SQL子查询）
+        /// </summary>
+        /// <param name="yhid">用户组（SQL表达式：列名或带引号的值）</param>
+        public static string xlhYyid(string yhid)
+        {
             string us = ConfigSetting._US;
-            return "(" + yhid + "='000000' or " + yyid + "='100' or " + yyid + " in (select mx.yyid from " + us + ".dbo.sj_xlh xlh inner join " + us + ".dbo.sj_xlh_yymx mx on mx.yhid=xlh.yhid and mx.zt=0 and mx.ty=0 and mx.exptime>GETDATE() where xlh.yhid=" + yhid + " and xlh.zt=0))";
+            return "select mx.yyid from " + us + ".dbo.sj_xlh xlh inner join " + us + ".dbo.sj_xlh_yymx mx on mx.yhid=xlh.yhid and mx.zt=0 and mx.ty=0 and mx.exptime>GETDATE() where xlh.yhid=" + yhid + " and xlh.zt=0";
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace AuthHelper
                 string sql = "select yyid,yymc,icon,url,yysm,yyzt from " + ConfigSetting._US + ".dbo.bz_yydm where yhid='000000' and zt=0 and isnull(yyzt,'0')='0'";
                 if (!ptyw)
                 {
-                    sql += " and yyid in (select yyid from " + ConfigSetting._US + ".dbo.sj_xlh_yymx mx where mx.yhid='" + (yhid ?? string.Empty).Replace("'", "''")
-                        + "' and mx.zt=0 and mx.ty=0 and mx.exptime>GETDATE() and exists (select 1 from " + ConfigSetting._US + ".dbo.sj_xlh xlh where xlh.yhid=mx.yhid and xlh.zt=0))";
+                    sql += " and yyid in (" + AuthCheck.xlhYyid("'" + AuthCheck.Sql(yhid) + "'") + ")";
                 }
                 return DbHelper.QueryArr(sql + " order by yyid");
             }
