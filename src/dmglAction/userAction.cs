@@ -709,6 +709,7 @@ namespace dmglAction
                             List<FileInfo> Files = Tools.GetFilesByDir(tempzippath);
                             //循环检测每张人脸并写入
                             string path1 = Path.Combine(currentDir, "files", "XSXX");
+                            Directory.CreateDirectory(path1);
 
                             foreach (FileInfo fi in Files)
                             {

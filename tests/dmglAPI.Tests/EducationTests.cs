@@ -91,6 +91,7 @@ namespace dmglAPI.Tests
             await app.Ok(U + "njxxState", new { njid = g["njid"], type = "delete" }, s.token);
             Assert.Empty(await app.Ok(U + "njxxlist", new { }, s.token));
             Assert.Null(Device()["M1"][fdid]);
+            Assert.Equal("一年级", (string)(await Grade(s, 1, "一年级"))["njmc"]);
             Assert.Equal("无效的年级信息", (string)(await app.Post(U + "njxxState", new { njid = "none", type = "ty" }, s.token))["msg"]);
         }
 
@@ -101,6 +102,7 @@ namespace dmglAPI.Tests
             JToken g1 = await Grade(s, 1, "一年级");
             string admin = (string)g1["cjrid"];
             g1 = await app.Ok(U + "njxxSave", new { njid = g1["njid"], nj = 1, njmc = "一年级", njlx = "小学", njzzid = admin, mid = "M1" }, s.token);
+            await app.Ok(U + "njxxState", new { njid = (await Grade(s, 2, "二年级"))["njid"], type = "delete" }, s.token);
             JToken g2 = await Grade(s, 2, "二年级");
             JToken c1 = await app.Ok(U + "bjxxSave", new { njid = g1["njid"], bj = 1, bjmc = "一(1)班", bjlx = "普通", bzrid = admin, fbzrid = admin }, s.token);
             Assert.Equal("管理员", (string)c1["bzr"]);
@@ -120,6 +122,8 @@ namespace dmglAPI.Tests
             Assert.Equal("班级合并到一年级一(1)班", (string)merged.First(c => (string)c["bjid"] == (string)c2["bjid"])["ty_sm"]);
             await app.Ok(U + "bjxxState", new { njid = g1["njid"], bjid = c1["bjid"], type = "ty" }, s.token);
             await app.Ok(U + "bjxxState", new { njid = g1["njid"], bjid = c2["bjid"], type = "delete" }, s.token);
+            JToken c3 = await app.Ok(U + "bjxxSave", new { njid = g1["njid"], bj = 2, bjmc = "一(2)班", bjlx = "普通", bzrid = admin }, s.token);
+            await app.Ok(U + "bjxxState", new { njid = g1["njid"], bjid = c3["bjid"], type = "delete" }, s.token);
             Assert.Single(await app.Ok(U + "bjxxlist", new { njid = g1["njid"] }, s.token));
 
             // 升班：二年级各班接任一年级各班的班主任，年级组长随之接任
@@ -182,6 +186,10 @@ namespace dmglAPI.Tests
             Assert.Equal("停用", (string)(await app.Ok(U + "lbxmState", new { lbid, xmid = xm2["xmid"], type = "ty", ty_sm = "停用" }, s.token))["ty_sm"]);
             await app.Ok(U + "lbxmState", new { lbid, xmid = xm2["xmid"], type = "delete" }, s.token);
             Assert.Single(await app.Ok(U + "lbxmlist", new { lbid }, s.token));
+            full = await app.Ok(U + "lbInfo", new { lbid }, s.token);
+            Assert.Equal("紧张", (string)full["pfxm"].Single()["xmmc"]);
+            Assert.Equal("总是", (string)full["pfxm"][0]["pflr"].Single()["pfsm"]);
+            Assert.Equal("正常", (string)full["fzmx"].Single()["fzsm"]);
             Assert.True((bool)(await app.Ok(U + "lbState", new { lbid, type = "ty" }, s.token))["ty"]);
             Assert.Equal(2, (await app.Ok(U + "lblist", new { lbfl = "心理健康" }, s.token)).Count());
             await app.Ok(U + "lbState", new { lbid, type = "delete" }, s.token);
@@ -243,24 +251,20 @@ namespace dmglAPI.Tests
             JObject faces() => (JObject)Device()["M1"][(string)g["fdid"]]["faces"];
             async Task<JObject> Photo(string xsid, string name) => await Upload("FileUpload", "folder=XSXX&dyb=sj_xx_xsxx&dybid=" + xsid + "&yhid=" + s.yhid + "&dwid=" + s.dwid, name, new byte[100 * 1024]);
 
-            // 照片先于学生登记：由批量刷新上报
-            Assert.Equal("文件上传成功", (string)(await Photo(x[3], "zl.jpg"))["msg"]);
-            Student(s, g, bjid, x[0], "张三", "001");
+            async Task<string> Modelled(string expected)
+            {
+                string msg = null;
+                for (int i = 0; i < 50 && msg != expected; i++)
+                {
+                    await Task.Delay(100);
+                    msg = (string)(await app.Post(U + "facePlState", new { bjid, type = "modelUpdate" }, s.token))["msg"];
+                }
+                return msg;
+            }
+
+            // 学校的第一批照片：姓名_学号.jpg 的压缩包
             Student(s, g, bjid, x[1], "李四", "002");
             Student(s, g, bjid, x[2], "王五", "003");
-            Student(s, g, bjid, x[3], "赵六", "004");
-            Assert.Equal("处理完成,成功1条,失败0条", (string)(await app.Post(U + "facePlState", new { njid = g["njid"], type = "modelCreate" }, s.token))["msg"]);
-            Assert.Equal(x[3], (string)faces().Properties().Single().Value["xsid"]);
-
-            // 已登记学生的照片自动上报
-            await Photo(x[0], "zs.jpg");
-            for (int i = 0; i < 50 && faces().Count < 2; i++)
-            {
-                await Task.Delay(100);
-            }
-            Assert.Equal(2, faces().Count);
-
-            // 批量：姓名_学号.jpg 的压缩包
             MemoryStream zip = new MemoryStream();
             using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {
@@ -273,13 +277,19 @@ namespace dmglAPI.Tests
             JObject pl = await Upload("facePlCreate", "bjid=" + bjid + "&yhid=" + s.yhid + "&dwid=" + s.dwid, "photos.zip", zip.ToArray());
             Assert.Equal("上传完成，已转入后台处理", (string)pl["msg"]);
             Assert.True(File.Exists(Path.Combine(app.DataRoot, "files", "XSXX", "李四_002.jpg")));
-            string modelled = null;
-            for (int i = 0; i < 50 && modelled != "处理完成,成功4条,失败0条"; i++)
-            {
-                await Task.Delay(100);
-                modelled = (string)(await app.Post(U + "facePlState", new { bjid, type = "modelUpdate" }, s.token))["msg"];
-            }
-            Assert.Equal("处理完成,成功4条,失败0条", modelled);
+            Assert.Equal("处理完成,成功2条,失败0条", await Modelled("处理完成,成功2条,失败0条"));
+            Assert.Equal(new[] { x[1], x[2] }.OrderBy(i => i), faces().Properties().Select(p => (string)p.Value["xsid"]).OrderBy(i => i));
+
+            // 照片先于学生登记：由批量刷新上报
+            Assert.Equal("文件上传成功", (string)(await Photo(x[3], "zl.jpg"))["msg"]);
+            Student(s, g, bjid, x[0], "张三", "001");
+            Student(s, g, bjid, x[3], "赵六", "004");
+            Assert.Equal("处理完成,成功1条,失败0条", (string)(await app.Post(U + "facePlState", new { njid = g["njid"], type = "modelCreate" }, s.token))["msg"]);
+            Assert.Contains(x[3], faces().Properties().Select(p => (string)p.Value["xsid"]));
+
+            // 已登记学生的照片自动上报
+            await Photo(x[0], "zs.jpg");
+            Assert.Equal("处理完成,成功4条,失败0条", await Modelled("处理完成,成功4条,失败0条"));
             Assert.Equal(x.OrderBy(i => i), faces().Properties().Select(p => (string)p.Value["xsid"]).OrderBy(i => i));
             Assert.All(faces().Properties(), p => Assert.True((bool)p.Value["model"]));
         }

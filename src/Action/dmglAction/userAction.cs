@@ -494,7 +494,7 @@ namespace dmglAction
                     _p.msg = "年级对应的AI设备不能存在";
                 }
                 //检验名称合法性
-                var checkArr = bDmxxnjxx.GetModelFilter(pModel.yhid, " and njlx='" + pModel.njlx?.Replace("'", "''") + "' and nj='" + pModel.nj.ToString() + "' and njid<>'" + pModel.njid + "'");
+                var checkArr = bDmxxnjxx.GetModelFilter(pModel.yhid, " and njlx='" + pModel.njlx?.Replace("'", "''") + "' and nj='" + pModel.nj.ToString() + "' and njid<>'" + pModel.njid + "' and zt=0");
                 if (checkArr.Count > 0)
                 {
                     _p.msg = "当前年级已存在";
@@ -598,14 +598,14 @@ namespace dmglAction
                                 break;
                             case "sb":
                                 //查询全部年级
-                                List<dm_xx_njxx> njList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' order by nj desc");
+                                List<dm_xx_njxx> njList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and zt=0 order by nj desc");
                                 foreach (dm_xx_njxx nj in njList)
                                 {
                                     var newnj = nj.nj + 1;
-                                    List<dm_xx_njxx> newnjList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and nj='" + newnj.ToString() + "' and njlx='" + nj.njlx + "' order by nj asc");
+                                    List<dm_xx_njxx> newnjList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and nj='" + newnj.ToString() + "' and njlx='" + nj.njlx + "' and zt=0 order by nj asc");
                                     if (newnjList.Count == 0)
                                     {
-                                        List<dm_xx_bjxx> bjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + nj.njid + "' and dwid='" + nj.dwid + "' and ty=0 order by bj asc");
+                                        List<dm_xx_bjxx> bjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + nj.njid + "' and dwid='" + nj.dwid + "' and ty=0 and zt=0 order by bj asc");
                                         for (int i = 0; i < bjList.Count; i++)
                                         {
                                             arrsql.Add("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='-',njmc='-',bjid='-',bjmc='-',ty=1,ty_sj=getdate(),ty_yy='毕业',ty_sm='升班最高年级自动作毕业处理',ty_djr='" + Czy.xm + "',ty_djrid='" + Czy.ryid + "' where dwid='" + pModel.dwid + "' and njid='" + bjList[i].njid + "' and bjid='" + bjList[i].bjid + "'");
@@ -618,8 +618,8 @@ namespace dmglAction
                                         if (newnjmodel != null)
                                         {
                                             //当前班级
-                                            List<dm_xx_bjxx> thisbjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + nj.njid + "' and dwid='" + nj.dwid + "' and ty=0 order by bj asc");
-                                            List<dm_xx_bjxx> newbjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + newnjmodel.njid + "' and dwid='" + pModel.dwid + "' and ty=0 order by bj asc");
+                                            List<dm_xx_bjxx> thisbjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + nj.njid + "' and dwid='" + nj.dwid + "' and ty=0 and zt=0 order by bj asc");
+                                            List<dm_xx_bjxx> newbjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + newnjmodel.njid + "' and dwid='" + pModel.dwid + "' and ty=0 and zt=0 order by bj asc");
                                             if (thisbjList.Count == newbjList.Count && thisbjList.Count > 0 && newbjList.Count > 0)
                                             {
                                                 for (int i = 0; i < thisbjList.Count; i++)

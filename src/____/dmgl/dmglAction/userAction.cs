@@ -93,7 +93,7 @@ namespace dmglAction {
                         _p.msg = "年级组长不能为空";
                     }
 
-                    List<dm_xx_bjxx> listbj = bDmxxbjxx.GetModelFilter( xxbj.yhid, " and bjlx='" + SqlValue( xxbj.bjlx ) + "' and bj='" + xxbj.bj.ToString() + "' and bjid<>'" + SqlValue( xxbj.bjid ) + "' and njid='" + SqlValue( xxbj.njid ) + "'" );
+                    List<dm_xx_bjxx> listbj = bDmxxbjxx.GetModelFilter( xxbj.yhid, " and bjlx='" + SqlValue( xxbj.bjlx ) + "' and bj='" + xxbj.bj.ToString() + "' and bjid<>'" + SqlValue( xxbj.bjid ) + "' and njid='" + SqlValue( xxbj.njid ) + "' and zt=0" );
 
                     if ( listbj.Count > 0 ) {
                         _p.msg = "当前班级已存在";
@@ -338,7 +338,7 @@ namespace dmglAction {
 
                     ObjResult = JObject.Parse( JsonConvert.SerializeObject( lb ) );
 
-                    List<dm_lb_xm> listXm = bDmlbxm.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' order by xh asc" );
+                    List<dm_lb_xm> listXm = bDmlbxm.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' and zt=0 order by xh asc" );
 
                     JArray arrXm = new JArray();
 
@@ -346,7 +346,7 @@ namespace dmglAction {
 
                         JObject objXm = JObject.Parse( JsonConvert.SerializeObject( xm ) );
 
-                        List<dm_lb_xmmx> listXmpf = bDmlbxmmx.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' and xmid='" + xm.xmid + "' order by xh asc" );
+                        List<dm_lb_xmmx> listXmpf = bDmlbxmmx.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' and xmid='" + xm.xmid + "' and zt=0 order by xh asc" );
 
                         JArray arrXmpf = JArray.Parse( JsonConvert.SerializeObject( listXmpf ) );
 
@@ -359,7 +359,7 @@ namespace dmglAction {
                     ObjResult.Add( "pfxm", arrXm );
 
                     //分值范围
-                    List<dm_lb_xmfz> listXmpfFZ = bDmlbxmfz.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' order by fz1 asc" );
+                    List<dm_lb_xmfz> listXmpfFZ = bDmlbxmfz.GetModelFilter( lb.yhid, " and lbid='" + lb.lbid + "' and zt=0 order by fz1 asc" );
 
                     JArray arrXmpfFZ = JArray.Parse( JsonConvert.SerializeObject( listXmpfFZ ) );
 
