@@ -785,7 +785,7 @@ namespace dmglAction
                 {
                     _p.msg = "应用模式不能为空";
                 }
-                List<dm_yw_cpxx> List = bDmywcpxx.GetModelFilter("000000", " and cpid<>'" + model.cpid + "' and cpmc='" + SqlValue(model.cpmc) + "' and cpjg='" + SqlValue(model.cpjg) + "'");
+                List<dm_yw_cpxx> List = bDmywcpxx.GetModelFilter("000000", " and cpid<>'" + model.cpid + "' and cpmc='" + SqlValue(model.cpmc) + "' and cpjg='" + SqlValue(model.cpjg) + "' and zt=0");
                 if (List.Count > 0)
                 {
                     _p.msg = "已有相同名称的产品存在";
@@ -1700,7 +1700,7 @@ namespace dmglAction
                 {
                     _p.msg = "上级部门不能为空";
                 }
-                List<bz_dwbm> List = bBzdwbm.GetModelFilter("000000", " and bmmc='" + SqlValue(model.bmmc) + "' and bmid<>'" + model.bmid + "' and hyfl='" + SqlValue(model.hyfl) + "'");
+                List<bz_dwbm> List = bBzdwbm.GetModelFilter("000000", " and bmmc='" + SqlValue(model.bmmc) + "' and bmid<>'" + model.bmid + "' and hyfl='" + SqlValue(model.hyfl) + "' and zt=0");
                 if (List.Count > 0)
                 {
                     _p.msg = "已有相同名称的部门存在";
@@ -1882,7 +1882,7 @@ namespace dmglAction
                 if (yymodel != null)
                 {
                     bz_qxgl_czdx czxx = new bz_qxgl_czdx();
-                    List<bz_menus> ywList = CoreDLL.bBzmenus.GetModelFilter("000000", " and yyid='" + SqlValue(model.yyid) + "' and jc='" + SqlValue(model.jc) + "' and cdid<>'" + model.cdid + "' and cdid_f='" + SqlValue(model.cdid_f) + "'");
+                    List<bz_menus> ywList = CoreDLL.bBzmenus.GetModelFilter("000000", " and yyid='" + SqlValue(model.yyid) + "' and jc='" + SqlValue(model.jc) + "' and cdid<>'" + model.cdid + "' and cdid_f='" + SqlValue(model.cdid_f) + "' and zt=0");
                     List<bz_qxgl_dxlb> dxlbList = CoreDLL.bBzqxgldxlb.GetModelFilter("000000", " and dxlbdm='" + SqlValue(model.dxdm) + "' and syzt=1 and yyid='" + SqlValue(model.yyid) + "'");
                     if (dxlbList.Count != 1)
                     {
@@ -2217,7 +2217,7 @@ namespace dmglAction
                     model.syzt = dxlb.syzt;
                     model.zt = 0;
                     model.last_modified = DateTime.Now;
-                    List<bz_qxgl_czdx> List = CoreDLL.bBzqxglczdx.GetModelFilter("000000", " and dxlbid='" + SqlValue(model.dxlbid) + "' and dxdm='" + SqlValue(model.dxdm) + "'");
+                    List<bz_qxgl_czdx> List = CoreDLL.bBzqxglczdx.GetModelFilter("000000", " and dxlbid='" + SqlValue(model.dxlbid) + "' and dxdm='" + SqlValue(model.dxdm) + "' and zt=0");
                     if (List.Count > 0)
                     {
                         _p.msg = "操作代码重复";
@@ -3603,13 +3603,13 @@ namespace dmglAction
                         {
                             List.Add(bDmzskinfo.UpdateSql(infomodel));
                         }
-                        List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                        List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                         if (zskList.Count > 0)
                         {
-                            zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                            zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                             if (zskList.Count > 0)
                             {
-                                List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                                List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                             }
                         }
                         DbHelper.ExecuteSqlTran(List);
@@ -3649,13 +3649,13 @@ namespace dmglAction
                                 infomodel.xh = Convert.ToInt32(indexTxt);
                                 infomodel.last_modified = DateTime.Now;
                                 List.Add(bDmzskinfo.UpdateSql(infomodel));
-                                List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                                List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                                 if (zskList.Count > 0)
                                 {
-                                    zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                                    zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                                     if (zskList.Count > 0)
                                     {
-                                        List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
+                                        List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={infomodel.xh} and zt=0 and sjid<>'{infomodel.sjid}'");
                                     }
                                 }
                                 DbHelper.ExecuteSqlTran(List);
@@ -3759,13 +3759,13 @@ namespace dmglAction
                             {
                                 List.Add(bDmzskinfo.UpdateSql(info));
                             }
-                            List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={model.xh} and zt=0 and sjid<>'{info.sjid}'");
+                            List<dm_zsk_info> zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh={info.xh} and zt=0 and sjid<>'{info.sjid}'");
                             if (zskList.Count > 0)
                             {
-                                zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{info.sjid}'");
+                                zskList = bDmzskinfo.GetModelFilter(model.yhid, $" and yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={info.xh} and zt=0 and sjid<>'{info.sjid}'");
                                 if (zskList.Count > 0)
                                 {
-                                    List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={model.xh} and zt=0 and sjid<>'{info.sjid}'");
+                                    List.Add($"update {ConfigSetting._HT}.dbo.dm_zsk_info set xh=xh+1  where yhid='{model.yhid}' and zsid='{model.zsid}' and xh>={info.xh} and zt=0 and sjid<>'{info.sjid}'");
                                 }
                             }
                             DbHelper.ExecuteSqlTran(List);
@@ -3902,7 +3902,7 @@ namespace dmglAction
                 JArray Arr = new JArray();             
                 {
                     //知识库分类标签转异步树
-                    JArray families = DbHelper.QueryArr("select id as [key],id as value,mc as title,* from " + ConfigSetting._HT + ".dbo.dm_zsk_tagtype where yhid='000000' and pid='-1' order by xh asc");
+                    JArray families = DbHelper.QueryArr("select id as [key],id as value,mc as title,* from " + ConfigSetting._HT + ".dbo.dm_zsk_tagtype where yhid='000000' and pid='-1' and zt=0 order by xh asc");
                     foreach (JObject item in families)//遍历所有分类
                     {
                         JArray nodes = zskTagNode(item["key"].ToString());
@@ -3935,7 +3935,7 @@ namespace dmglAction
         /// <returns></returns>
         private JArray zskTagNode(string id)
         {
-            JArray nodes = DbHelper.QueryArr($"select id as [key],id as value,mc as title,* from {ConfigSetting._HT}.dbo.dm_zsk_tagtype where yhid='000000' and pid='{SqlValue(id)}' order by xh asc");
+            JArray nodes = DbHelper.QueryArr($"select id as [key],id as value,mc as title,* from {ConfigSetting._HT}.dbo.dm_zsk_tagtype where yhid='000000' and pid='{SqlValue(id)}' and zt=0 order by xh asc");
             foreach (JObject item in nodes)
             {
                 bool isLeaf = Convert.ToBoolean(item["isLeaf"]);

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using DBCore;
+using OtherHelper;
 
 namespace CoreDLL
 {
@@ -91,6 +92,7 @@ namespace CoreDLL
             {
                 case null: return "NULL";
                 case bool b: return b ? "1" : "0";
+                case DateTime d when d == DefaultValue.DefaultValueForNullDate: return "NULL";
                 case DateTime d: return "'" + d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
                 case string s: return "'" + s.Replace("'", "''") + "'";
                 case IFormattable f: return f.ToString(null, CultureInfo.InvariantCulture);
@@ -110,6 +112,10 @@ namespace CoreDLL
                     if (dt.Columns.Contains(c.Name) && dr[c.Name] != DBNull.Value)
                     {
                         c.SetValue(model, ToType(dr[c.Name], Nullable.GetUnderlyingType(c.PropertyType) ?? c.PropertyType));
+                    }
+                    else if (c.PropertyType == typeof(DateTime))
+                    {
+                        c.SetValue(model, DefaultValue.DefaultValueForNullDate);
                     }
                 }
                 list.Add(model);

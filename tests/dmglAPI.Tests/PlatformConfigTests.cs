@@ -76,6 +76,7 @@ namespace dmglAPI.Tests
             Assert.False((bool)find(await app.Ok("/api/ywAction/menusList", new { }, admin))["syzt"]);
             Assert.Equal("菜单删除完成", await Msg("/api/ywAction/menusStatus", new { cdid, type = "delete" }, admin));
             Assert.Null(find(await app.Ok("/api/ywAction/menusList", new { }, admin)));
+            Assert.NotNull(find(await app.Ok("/api/ywAction/menusSave", body, admin)));
             Assert.Equal("未找到对用的菜单信息", await Msg("/api/ywAction/menusStatus", new { cdid = "nothing", type = "ty" }, admin));
         }
 
@@ -94,6 +95,9 @@ namespace dmglAPI.Tests
             Assert.Equal("数据提交成功", await Msg("/api/ywAction/czdxSave", new { dxlbid, lxid = "01" }, admin));
             Assert.Equal("操作代码重复", await Msg("/api/ywAction/czdxSave", new { dxlbid, lxid = "01" }, admin));
             Assert.Equal("没有找到对象分类", await Msg("/api/ywAction/czdxSave", new { dxlbid = "0", lxid = "01" }, admin));
+            string deleted = (string)(await app.Ok("/api/ywAction/czdxLoad", new { dxlbid }, admin))["list"].Single(c => (string)c["czdm"] == "browse")["dxid"];
+            await app.Ok("/api/ywAction/czdxStatus", new { dxlbid, dxid = deleted, type = "delete" }, admin);
+            Assert.Equal("数据提交成功", await Msg("/api/ywAction/czdxSave", new { dxlbid, lxid = "01" }, admin));
             JToken page = await app.Ok("/api/ywAction/czdxLoad", new { dxlbid }, admin);
             Assert.Equal(5, (int)page["total"]);
             JToken browse = page["list"].Single(c => (string)c["czdm"] == "browse");
@@ -170,7 +174,7 @@ namespace dmglAPI.Tests
         {
             string admin = await app.Admin();
             string cpid = await NewProduct(admin);
-            JToken info = await app.Ok("/api/ywAction/infoSave", new { cpid, wjfl = "应用更新包", wjtitle = "升级包" + n, wjsm = "修复", scr = "张三", yxq = DateTime.Today.AddYears(1) }, admin);
+            JToken info = await app.Ok("/api/ywAction/infoSave", new { cpid, wjfl = "应用更新包", wjtitle = "升级包" + n, wjsm = "修复", scr = "张三" }, admin);
             string sjid = (string)info["sjid"];
             Assert.Equal("产品" + n, (string)info["cpmc"]);
             Assert.Equal(1, (int)Assert.Single(await app.Ok("/api/ywAction/infoGroupload", new { cpid }, admin))["wjflxh"]);
@@ -254,15 +258,18 @@ namespace dmglAPI.Tests
             Assert.Equal(("分类" + n, "-1", groupname, "心理;健康"), ((string)saved["tags"], (string)saved["tags_pid"], (string)saved["groupname"], (string)saved["keywords"]));
             Assert.Equal("已有相同名称的标题存在", await Msg("/api/ywAction/zskSave", article, admin));
 
-            await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "save", infotype = "text", info = "第一段" }, admin);
+            int xh = (int)saved["xh"];
+            await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "save", infotype = "text", info = "第一段", xh }, admin);
             JToken withText = await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "save", infotype = "text", info = "第二段" }, admin);
-            Assert.Equal(new[] { 1, 2 }, withText["list"].Select(i => (int)i["xh"]));
+            Assert.Equal(new[] { xh, xh + 1 }, withText["list"].Select(i => (int)i["xh"]));
             Dictionary<string, string> form = new Dictionary<string, string> { { "zsid", zsid }, { "yhid", "000000" }, { "dwid", "000000" }, { "infotype", "image" } };
             Assert.Equal("内容提交完成", (string)(await Upload("/api/ywAction/zskFileUpload", "a.png", Png, form))["msg"]);
             JToken listed = (await app.Ok("/api/ywAction/zskSearch", new { }, admin)).Single(a => (string)a["zsid"] == zsid);
             JToken image = listed["list"].Single(i => (string)i["infotype"] == "image");
-            Assert.Equal(3, (int)image["xh"]);
+            Assert.Equal(new[] { xh, xh + 1, xh + 2 }, listed["list"].Select(i => (int)i["xh"]));
             Assert.Equal(Png, await Fetch((string)image["info"]));
+            JToken moved = await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "index", sjid = (string)image["sjid"], xh = xh + 1 }, admin);
+            Assert.Equal(new[] { ("第一段", xh), ("image", xh + 1), ("第二段", xh + 2) }, moved["list"].Select(i => ((string)i["infotype"] == "image" ? "image" : (string)i["info"], (int)i["xh"])));
             JToken cover = await app.Ok("/api/ywAction/zskState", new { zsid, type = "upload", imgBase = "data:image/png;base64," + Convert.ToBase64String(Png) }, admin);
             Assert.Equal(Png, await Fetch((string)cover["viewimgurl"]));
             JToken removed = await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "delete", sjid = (string)withText["list"][0]["sjid"] }, admin);
@@ -276,7 +283,12 @@ namespace dmglAPI.Tests
             Assert.DoesNotContain(await app.Ok("/api/ywAction/zskGroupList", new { }, admin), g => (string)g["groupid"] == groupid);
             Assert.Equal("数据提交完成", await Msg("/api/ywAction/zskTagState", new { type = "ty", id = tagId }, admin));
             Assert.True((bool)(await app.Ok("/api/ywAction/zskTagTree", new { }, admin)).Single(t => (string)t["key"] == tagId)["ty"]);
+            string childId = (string)(await app.Ok("/api/ywAction/zskTagState", new { type = "save", pid = tagId, mc = "子类" + n, xh = 1, isLeaf = true }, admin))["id"];
+            Assert.Equal(childId, (string)(await app.Ok("/api/ywAction/zskTagTree", new { }, admin)).Single(t => (string)t["key"] == tagId)["children"].Single()["key"]);
+            await app.Ok("/api/ywAction/zskTagState", new { type = "delete", id = childId }, admin);
+            Assert.Null((await app.Ok("/api/ywAction/zskTagTree", new { }, admin)).Single(t => (string)t["key"] == tagId)["children"]);
             Assert.Equal("数据删除完成", await Msg("/api/ywAction/zskTagState", new { type = "delete", id = tagId }, admin));
+            Assert.DoesNotContain(await app.Ok("/api/ywAction/zskTagTree", new { }, admin), t => (string)t["key"] == tagId);
         }
 
         [Fact]

@@ -164,6 +164,7 @@ namespace dmglAPI.Tests
             Assert.Contains((await app.Ok("/api/ywAction/cpxxList", new { }, admin)), x => (string)x["cpid"] == cpid);
             await app.Ok("/api/ywAction/cpxxState", new { cpid, type = "delete" }, admin);
             Assert.DoesNotContain((await app.Ok("/api/ywAction/cpxxList", new { }, null)), x => (string)x["cpid"] == cpid);
+            Assert.Equal("产品信息提交成功", (string)(await Yw("cpxxSave", new { cpmc, cpsm = "说明", cpjg = "B/S", yyms = "SaaS" }, admin))["msg"]);
             Assert.Equal("无效的产品信息", (string)(await Yw("cpxxState", new { cpid = "none", type = "ty" }, admin))["msg"]);
         }
 
@@ -256,6 +257,7 @@ namespace dmglAPI.Tests
             Assert.Equal(1, (int)(await node())["ty"]);
             Assert.Equal("部门删除完成", (string)(await Yw("bmdmStatus", new { bmid, type = "delete" }, admin))["msg"]);
             Assert.Null(await node());
+            Assert.Equal("测试组", (string)(await app.Ok("/api/ywAction/bmdmSave", new { bmid_f = "8", bmmc = "测试组", hyfl = "企业" }, admin))["title"]);
             Assert.Equal("无效的部门信息", (string)(await Yw("bmdmStatus", new { bmid = "0", type = "ty" }, admin))["msg"]);
         }
     }

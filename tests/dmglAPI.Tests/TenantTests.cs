@@ -58,8 +58,11 @@ namespace dmglAPI.Tests
             string t = await app.LicensedTenant();
             JToken top = (await Ok("dwlistLoad", new { }, t))[0];
             string dwid = (string)top["key"];
+            Assert.Equal(dwid, (string)(await Ok("zzjgList", new { type = "dw" }, t)).Single()["key"]);
             JToken child = await Ok("dwinfoSave", new { dwid_f = dwid, dwmc = "东校区", dwxz = "学校", dwjb = 1, dwlb = "分公司", zzjhdm = "91350102MA0000001L", dqid = "350102" }, t);
             string cid = (string)child["dwid"];
+            Assert.Equal("数据下载完毕", await Msg("bmState", new { dwid = cid, type = "download" }, t));
+            Assert.Equal("教研室", (string)Find(await Ok("bmlistLoad", new { dwid = cid }, t), "bmid", "2")["children"][0]["title"]);
             Assert.True((bool)child["syzt"]);
             await Ok("dwinfoSave", new { dwid = cid, dwmc = "东校区二部", dwxz = "学校", dwjb = 1, dwlb = "分公司", zzjhdm = "91350102MA0000001L", dqid = "350102" }, t);
             Assert.Equal("东校区二部", (string)(await Ok("dwinfoLoad", new { dwid = cid }, t))["dwmc"]);
@@ -156,7 +159,10 @@ namespace dmglAPI.Tests
 
             string dwid = (string)(await Ok("dwlistLoad", new { }, t))[0]["key"];
             string ryid = (string)(await Ok("bmrySave", new { xm = "周九", lxdh = "13600000009", dzyx = "zj@x.cn", bmid = "3", zw = "干事", rzsj = "2024-01-01" }, t))["ryid"];
-            Assert.Equal("13600000009", (string)(await Ok("czyInfoLoad", new { ryid }, t))["dm"]);
+            await Ok("jsSave", new { jsmc = "他人角色", jsjbmc = "2.他人" }, await app.NewTenant());
+            JToken newCzy = await Ok("czyInfoLoad", new { ryid }, t);
+            Assert.Equal("13600000009", (string)newCzy["dm"]);
+            Assert.Equal(new[] { jsid }, newCzy["jslist"].Select(j => (string)j["jsid"]));
             JToken czy = await Ok("czySave", new { dwid, ryid, mm = "Pass1234", czyjbmc = "2.干事", jslist = new[] { jsid } }, t);
             string czyid = (string)czy["czyid"];
             Assert.True((bool)Find(czy["jslist"], "jsid", jsid)["checked"]);
@@ -234,6 +240,7 @@ namespace dmglAPI.Tests
             string licensed = await app.LicensedTenant("100", "200");
             JToken xlh = await Ok("xlhInfo", new { }, licensed);
             Assert.Equal("5", (string)xlh["zds"]);
+            Assert.Equal("已注册", (string)xlh["bz"]);
             Assert.Equal(new[] { "100", "200" }, xlh["list"].Select(a => (string)a["yyid"]));
             Assert.Equal(new[] { true, true }, (await Ok("xlhinit", new { }, licensed)).Select(a => (bool)a["checked"]));
         }

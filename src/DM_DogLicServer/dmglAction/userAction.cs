@@ -246,7 +246,7 @@ namespace dmglAction
                                 dm_yhz yhzobj = bDmyhz.GetModel(Czy.yhid);
                                 if (yhzobj != null)
                                 {
-                                    DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select '" + dwobj.yhid + "' as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,'" + dwobj.dwid + "' as dwid,0 as zt,GETDATE() as cjrq,'" + Czy.xm + "' as cjr,'" + Czy.ryid + "' as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_dwbm where hyfl='" + yhzobj.yhzfl + "' and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid='" + Czy.yhid + "' and dwid='" + Czy.dwid + "')");
+                                    DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select '" + dwobj.yhid + "' as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,'" + dwobj.dwid + "' as dwid,0 as zt,GETDATE() as cjrq,'" + Czy.xm + "' as cjr,'" + Czy.ryid + "' as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_dwbm where hyfl='" + yhzobj.yhzfl + "' and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid='" + dwobj.yhid + "' and dwid='" + dwobj.dwid + "')");
                                     _p.code = StatusCode._ok;
                                     _p.msg = "数据下载完毕";
                                 }

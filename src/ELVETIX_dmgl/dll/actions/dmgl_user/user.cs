@@ -399,7 +399,7 @@ namespace dmglAction
 
         JArray arrDwList(string dwid)
         {
-            JArray ja = DbHelper.QueryArr("select dwid as [key],case when syzt=1 then dwmc else dwmc+'[停用]' end as title,dwjb from " + ConfigSetting._US + ".dbo.dm_dwdm where dwid_f='" + dwid + "' and zt=0 order by dwjb asc");
+            JArray ja = DbHelper.QueryArr("select dwid as [key],case when syzt=1 then dwmc else dwmc+'[停用]' end as title,dwjb from " + ConfigSetting._US + ".dbo.dm_dwdm where yhid='" + Czy.yhid + "' and dwid_f='" + dwid + "' and zt=0 order by dwjb asc");
             foreach (JObject ko in ja)
             {
                 JArray jaChild = arrDwList(ko["key"].ToString());

@@ -233,7 +233,7 @@ namespace dmglAction
 
             JArray JsArr = DBCore.DbHelper.QueryArr(@"select js.jsid,js.jsmc,js.sm,jsjbmc,case when czyjs.jsid is not null then convert(bit,1) else convert(bit,0) end as checked from " 
                 + DBCore.ConfigSetting._US + ".dbo.dm_qxgl_js js left join " + DBCore.ConfigSetting._US 
-                + ".dbo.dm_qxgl_czyjs czyjs on js.yhid=czyjs.yhid and js.jsid=czyjs.jsid  and czyjs.zt=0 and czyjs.czyid='"+czy.czyid+"' where js.zt=0 and js.ty=0 and jsjb>='" + czy.czyjb.ToString()+ "' and js.jsid<>'000000' order by jsjb asc");
+                + ".dbo.dm_qxgl_czyjs czyjs on js.yhid=czyjs.yhid and js.jsid=czyjs.jsid  and czyjs.zt=0 and czyjs.czyid='"+czy.czyid+"' where js.yhid='" + Czy.yhid + "' and js.zt=0 and js.ty=0 and jsjb>='" + czy.czyjb.ToString()+ "' and js.jsid<>'000000' order by jsjb asc");
 
             jb.Add("jslist", JsArr);
 
@@ -397,7 +397,7 @@ namespace dmglAction
                         ObjResult.Add("yxq", model["yxq"].ToString());
                         ObjResult.Add("xlh", xlh.stoken);
                         ObjResult.Add("sy", xlh.sy ? "试用版" : "正式版");
-                        ObjResult.Add("bz", "未注册");
+                        ObjResult.Add("bz", "已注册");
 
                         ObjResult.Add("list", JArray.Parse(model["list"].ToString()));
                     }
