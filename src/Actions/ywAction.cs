@@ -987,6 +987,7 @@ namespace dmglAction
                     }
                     _p.code = StatusCode._ok;
                     _p.msg = "数据提交完成";
+                    userAction.DicFileWrite(Czy.yhid, "XZDQ_CODE");
                 }
             }
             catch (Exception s)
@@ -1017,6 +1018,7 @@ namespace dmglAction
                             DbHelper.ExecuteSqlTran(arrList);
                             _p.code = StatusCode._ok;
                             _p.msg = "停用属性变更完成";
+                            userAction.DicFileWrite(Czy.yhid, "XZDQ_CODE");
                             break;
 
                     }

@@ -1,7 +1,7 @@
 // Stand-in for the 工器安全 platform (http://gqaq-platform.example/...): not production code.
 // The main program reaches it through http_proxy, so requests arrive in proxy form; routing uses the path only.
 // It answers apiGetuserlist and apiClientlogin from the clients, users and employees in gqaq-data.json, and any
-// other POSTed action from that file's "actions" section.
+// other path with its 404 envelope.
 using System;
 using System.IO;
 using System.Linq;
@@ -25,7 +25,7 @@ namespace GqaqPlatform
             JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gqaq-data.json")));
             app.MapPost("/pjsapi/ajom/apiGetuserlist", context => Answer(context, body => Userlist(data, body)));
             app.MapPost("/pjsapi/ajom/apiClientlogin", context => Answer(context, body => Clientlogin(data, body)));
-            app.MapPost("/{**action}", context => Answer(context, body => Action(data, (string)context.Request.RouteValues["action"])));
+            app.MapPost("/{**action}", context => Answer(context, body => Fail(404, "接口不存在：" + context.Request.RouteValues["action"])));
             return app;
         }
 
@@ -116,13 +116,6 @@ namespace GqaqPlatform
                 { "po", emp["po"] }
             };
             return Ok(new JObject { { "oYgdm", new JArray(ygdm) }, { "totalCount", 1 } });
-        }
-
-        /// <summary>其它接口：由数据文件 actions 节按路径应答</summary>
-        static JObject Action(JObject data, string action)
-        {
-            JObject back = data["actions"]?[(action ?? string.Empty).Trim('/')] as JObject;
-            return back == null ? Fail(404, "接口不存在：" + action) : (JObject)back.DeepClone();
         }
     }
 }

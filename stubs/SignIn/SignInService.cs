@@ -1,6 +1,7 @@
 // Stand-in for the separate sign-in service (account registration and login): not production code.
 // It registers accounts in sj_registerinfo and issues the token that AuthHelper.AuthCheck.loginAuthorCheck
-// accepts: Redis key "dmgl_token:" + token holding the author JSON {yhid,userid,dwid}, valid 24 hours.
+// accepts: Redis key "dmgl_token:" + token holding the author JSON {yhid,userid,dwid}, valid 24 hours. A new token
+// removes the operator's cached business dictionaries (Redis key czyid + "_pridic"), so a sign-in starts fresh.
 using System;
 using System.Data;
 using System.IO;
@@ -113,8 +114,12 @@ namespace SignIn
                     {
                         string yhid = dt.Rows[0]["yhid"].ToString();
                         string userid = dt.Rows[0]["userid"].ToString();
-                        object czyDwid = DbHelper.GetSingle("select top 1 dwid from " + ConfigSetting._US + ".dbo.dm_qxgl_czy where yhid='" + sqlStr(yhid) + "' and userid='" + sqlStr(userid) + "' and zt=0");
-                        string dwid = czyDwid == null ? dt.Rows[0]["dwid"].ToString() : czyDwid.ToString();
+                        DataTable czy = DbHelper.Query("select top 1 dwid,czyid from " + ConfigSetting._US + ".dbo.dm_qxgl_czy where yhid='" + sqlStr(yhid) + "' and userid='" + sqlStr(userid) + "' and zt=0").Tables[0];
+                        string dwid = czy.Rows.Count == 0 ? dt.Rows[0]["dwid"].ToString() : czy.Rows[0]["dwid"].ToString();
+                        if (czy.Rows.Count > 0)
+                        {
+                            RedisHelper.Db.KeyDelete(czy.Rows[0]["czyid"] + "_pridic");
+                        }
                         string token = Guid.NewGuid().ToString("N");
                         JObject author = new JObject { { "yhid", yhid }, { "userid", userid }, { "dwid", dwid } };
                         RedisHelper.Db.StringSet("dmgl_token:" + token, author.ToString(Newtonsoft.Json.Formatting.None), TimeSpan.FromHours(24));

@@ -344,8 +344,11 @@ namespace dmglAPI.Tests
             Assert.Equal("3f2c8a51d6e84b0f9a7c1e2d4b6a8c01", (string)auto["EmployeeGuid"]);
             Assert.Equal("1001", (string)auto["EmployeeSn"]);
 
-            JToken tools = await app.Ok(D + "GQAQREQUEST", new { action = "pjsapi/ajom/apiGetToollist", postdata = "{}" }, token);
-            Assert.Equal("绝缘手套", (string)tools["data"]["oGqj"][0]["gqjmc"]);
+            JToken second = await app.Ok(D + "GQAQREQUEST", new { action = "pjsapi/ajom/apiGetuserlist", postdata = "{\"mac\":\"5C-F9-DD-71-3A-02\",\"mbid\":\"GQMB0002\"}" }, token);
+            Assert.Equal("GQ0002", (string)second["data"]["oYhdm"].Single()["yhid"]);
+            JToken employee = await app.Ok(D + "GQAQREQUEST", new { action = "pjsapi/ajom/apiClientlogin", postdata = "{\"yhid\":\"GQ0002\",\"gh\":\"2001\"}" }, token);
+            Assert.Equal("陈静", (string)employee["data"]["oYgdm"].Single()["EmployeeName"]);
+            Assert.Equal(404, (int)(await app.Ok(D + "GQAQREQUEST", new { action = "pjsapi/ajom/apiGetBorrowlist", postdata = "{\"yhid\":\"GQ0002\"}" }, token))["statusCode"]);
             Assert.Equal("无效的请求参数【action】", (string)(await app.Post(D + "GQAQREQUEST", new { postdata = "{}" }, token))["msg"]);
         }
     }

@@ -172,8 +172,22 @@ namespace dmglAPI.Tests
         public async Task RegionIsAddedUnderItsParentAndDisablingCascades()
         {
             string admin = await app.Admin();
+            // 公共字典中的仓山区（区划变更后字典文件在后台重写）
+            async Task<JToken> Listed(bool listed)
+            {
+                JToken region = null;
+                for (int i = 0; i < 50 && (i == 0 || (region != null) != listed); i++)
+                {
+                    await Task.Delay(i == 0 ? 0 : 100);
+                    JToken regions = (await app.Ok("/api/dataInit/pubDicLoad", new[] { new { dic_name = "dm_xzdq" } }, admin))["data"][0]["list"];
+                    region = regions.SelectTokens("$..value").FirstOrDefault(v => (string)v == "350104")?.Parent.Parent;
+                }
+                return region;
+            }
+            Assert.Null(await Listed(false));
             JObject added = await Yw("xzdqSave", new { dqid = "350104", dqid_f = "350100", dqmc = "仓山区", xzjbmc = "区县" }, admin);
             Assert.Equal("数据提交完成", (string)added["msg"]);
+            Assert.Equal("仓山区", (string)(await Listed(true))["label"]);
             await app.Ok("/api/ywAction/xzdqSave", new { dqid = "350104001", dqid_f = "350104", dqmc = "仓山镇", xzjbmc = "乡镇/街道" }, admin);
             JToken list = (await app.Ok("/api/userAction/xzdqLoad", new { dqmc = "仓山" }, admin))["list"];
             JToken town = list.Single(x => (string)x["dqid"] == "350104001");
@@ -185,6 +199,7 @@ namespace dmglAPI.Tests
             list = (await app.Ok("/api/userAction/xzdqLoad", new { dqmc = "仓山" }, admin))["list"];
             Assert.Equal(2, list.Count());
             Assert.All(list, x => Assert.True((bool)x["ty"]));
+            Assert.Null(await Listed(false));
             Assert.Equal("无效的行政区划", (string)(await Yw("xzdqState", new { dqid = "000", type = "ty" }, admin))["msg"]);
         }
 

@@ -281,6 +281,10 @@ namespace dmglAPI.Tests
             Assert.Equal("60", (string)pri["list"].Single()["dqz"]);
             JToken dic = await app.Ok(D + "priDicLoad", new { }, t);
             Assert.Equal("60", (string)Find(Find(dic, "name", "xtszList")["list"], "sjid", "100002")["dqz"]);
+            await Ok("xtszSave", new { sjid = "100002", pzlx = "pri", dwid, dqz = "90" }, t);
+            string again = await app.Login((string)(await Ok("yhzInfo", new { }, t))["fzr_dh"], "Abc12345");
+            dic = await app.Ok(D + "priDicLoad", new { }, again);
+            Assert.Equal("90", (string)Find(Find(dic, "name", "xtszList")["list"], "sjid", "100002")["dqz"]);
 
             Assert.EndsWith("停用属性变更完成", await Msg("xtszState", new { sjid = "100002", pzlx = "pri", type = "ty" }, t));
             await Ok("xtszState", new { sjid = "100002", pzlx = "pri", type = "delete" }, t);
