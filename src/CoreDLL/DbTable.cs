@@ -48,10 +48,10 @@ namespace CoreDLL
             return list.Count > 0 ? list[0] : default(TModel);
         }
 
-        /// <summary>按用户组和附加条件读取列表</summary>
-        public static List<TModel> GetModelFilter(string yhid, string where)
+        /// <summary>按用户组和附加条件读取列表（条件中的参数为 @p0、@p1…）</summary>
+        public static List<TModel> GetModelFilter(string yhid, string where, params object[] args)
         {
-            return ToList(DbHelper.Query("select * from " + TableName + " where yhid=" + SqlValue(yhid) + " " + where).Tables[0]);
+            return ToList(DbHelper.Query("select * from " + TableName + " where yhid=" + SqlValue(yhid) + " " + where, args).Tables[0]);
         }
 
         public static bool Add(TModel model)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace DBCore
@@ -19,18 +20,26 @@ namespace DBCore
             return conn;
         }
 
-        static DbCommand Command(DbConnection conn, string sql)
+        /// <summary>参数依次为 @p0、@p1…</summary>
+        static DbCommand Command(DbConnection conn, string sql, object[] args)
         {
             DbCommand cmd = conn.CreateCommand();
             cmd.CommandText = sql;
+            for (int i = 0; i < args.Length; i++)
+            {
+                DbParameter p = cmd.CreateParameter();
+                p.ParameterName = "@p" + i;
+                p.Value = args[i] ?? DBNull.Value;
+                cmd.Parameters.Add(p);
+            }
             return cmd;
         }
 
         /// <summary>查询，返回全部结果集</summary>
-        public static DataSet Query(string sql)
+        public static DataSet Query(string sql, params object[] args)
         {
             using (DbConnection conn = Open())
-            using (DbCommand cmd = Command(conn, sql))
+            using (DbCommand cmd = Command(conn, sql, args))
             using (DbDataReader reader = cmd.ExecuteReader())
             {
                 DataSet ds = new DataSet();
@@ -45,17 +54,17 @@ namespace DBCore
         }
 
         /// <summary>查询，首个结果集转为JSON数组</summary>
-        public static JArray QueryArr(string sql)
+        public static JArray QueryArr(string sql, params object[] args)
         {
-            DataSet ds = Query(sql);
+            DataSet ds = Query(sql, args);
             return ds.Tables.Count == 0 ? new JArray() : JArray.FromObject(ds.Tables[0]);
         }
 
         /// <summary>首行首列，无数据或为NULL时返回null</summary>
-        public static object GetSingle(string sql)
+        public static object GetSingle(string sql, params object[] args)
         {
             using (DbConnection conn = Open())
-            using (DbCommand cmd = Command(conn, sql))
+            using (DbCommand cmd = Command(conn, sql, args))
             {
                 object obj = cmd.ExecuteScalar();
                 return obj == null || obj == DBNull.Value ? null : obj;
@@ -63,16 +72,16 @@ namespace DBCore
         }
 
         /// <summary>执行SQL，返回影响行数</summary>
-        public static int ExecuteSql(string sql)
+        public static int ExecuteSql(string sql, params object[] args)
         {
             using (DbConnection conn = Open())
-            using (DbCommand cmd = Command(conn, sql))
+            using (DbCommand cmd = Command(conn, sql, args))
             {
                 return cmd.ExecuteNonQuery();
             }
         }
 
-        /// <summary>多条SQL在一个事务中执行</summary>
+        /// <summary>多条SQL在一个事务中执行；带参数的一条为 object[] { sql, @p0的值, … }</summary>
         public static int ExecuteSqlTran(IEnumerable sqlList)
         {
             using (DbConnection conn = Open())
@@ -81,7 +90,8 @@ namespace DBCore
                 int rows = 0;
                 foreach (object sql in sqlList)
                 {
-                    using (DbCommand cmd = Command(conn, sql.ToString()))
+                    object[] item = sql as object[] ?? new object[] { sql };
+                    using (DbCommand cmd = Command(conn, item[0].ToString(), item.Skip(1).ToArray()))
                     {
                         cmd.Transaction = tran;
                         rows += cmd.ExecuteNonQuery();

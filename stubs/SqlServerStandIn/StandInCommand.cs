@@ -1,5 +1,5 @@
 // Stand-in for SQL Server (a test double replacing the real server): the command. It translates its T-SQL
-// with TSqlTranslator and hands the result to SQLite. Not production code.
+// with TSqlTranslator and hands the result, with its @parameters, to SQLite. Not production code.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -10,6 +10,7 @@ namespace SqlServerStandIn
     sealed class StandInCommand : DbCommand
     {
         StandInConnection _conn;
+        readonly SqliteCommand _params = new SqliteCommand();
 
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; } = 30;
@@ -26,7 +27,7 @@ namespace SqlServerStandIn
 
         protected override DbParameterCollection DbParameterCollection
         {
-            get { throw new NotSupportedException("The SQL Server stand-in takes no parameters."); }
+            get { return _params.Parameters; }
         }
 
         public override void Cancel()
@@ -39,13 +40,31 @@ namespace SqlServerStandIn
 
         protected override DbParameter CreateDbParameter()
         {
-            throw new NotSupportedException("The SQL Server stand-in takes no parameters.");
+            return new SqliteParameter();
+        }
+
+        /// <summary>the SQLite command for the translated text, with this command's parameters</summary>
+        SqliteCommand Inner(string sql)
+        {
+            SqliteCommand cmd = _conn.Command(sql);
+            foreach (SqliteParameter p in _params.Parameters)
+            {
+                cmd.Parameters.AddWithValue(p.ParameterName, p.Value);
+            }
+            return cmd;
         }
 
         public override int ExecuteNonQuery()
         {
             string sql = new TSqlTranslator(_conn).Translate(CommandText ?? "");
-            return sql.Length == 0 ? -1 : _conn.Run(sql);
+            if (sql.Length == 0)
+            {
+                return -1;
+            }
+            using (SqliteCommand cmd = Inner(sql))
+            {
+                return cmd.ExecuteNonQuery();
+            }
         }
 
         public override object ExecuteScalar()
@@ -64,7 +83,7 @@ namespace SqlServerStandIn
             {
                 return new StandInDataReader(null, null, null);
             }
-            SqliteCommand cmd = _conn.Command(sql);
+            SqliteCommand cmd = Inner(sql);
             try
             {
                 return new StandInDataReader(cmd, cmd.ExecuteReader(), t.BitColumns);
