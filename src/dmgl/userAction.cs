@@ -208,6 +208,10 @@ namespace dmglAction
                             dm_dwdm dwmodel = CoreDLL.bDmdwdm.GetModel(this.Czy.yhid, def_dwid);
                             if (dwmodel != null)
                             {
+                                if (dwmodel.dwid != this.Czy.dwid && dwmodel.dwid_f != this.Czy.dwid && !Czy.cjgly)
+                                {
+                                    this._p.msg = "本单位配置只有本单位管理或上级管理员才能设置";
+                                }
                                 dm_xtsz_local localmodel = CoreDLL.bDmxtszlocal.GetModel(dwmodel.yhid, model.sjid, dwmodel.dwid);
                                 if (localmodel == null)
                                 {
@@ -310,7 +314,7 @@ namespace dmglAction
                 if (pzlx == "pri")
                 {
                     //本地配置项操作
-                    AuthHelper.CheckOperator.AppCheckOperator(this.Czy.czyid, "dm_xtsz_local", "edit");
+                    AuthHelper.CheckOperator.AppCheckOperator(this.Czy.czyid, "dm_xtsz_local", state == "delete" ? state : "edit");
                     var localmodel = CoreDLL.bDmxtszlocal.GetModel(this.Czy.yhid, sjid, _dwid);
                     var dwmodel = CoreDLL.bDmdwdm.GetModel(this.Czy.yhid, _dwid);
                     if (dwmodel != null)
@@ -430,7 +434,7 @@ namespace dmglAction
                                     yylistid += "'" + obj["yyid"].ToString() + "',";
                                 }
 
-                                DBCore.DbHelper.ExecuteSql("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz select '" + Czy.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_xtsz where yyid in (" + yylistid.TrimEnd(',') + ") and sjid not in (select sjid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz where yhid='" + Czy.yhid + "')");
+                                DBCore.DbHelper.ExecuteSql("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz select '" + Czy.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_xtsz where yyid in (" + yylistid + "'') and sjid not in (select sjid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz where yhid='" + Czy.yhid + "')");
                                 this._p.code = OtherHelper.StatusCode._ok;
                                 this._p.msg = "配置项下载完成";
                                 break;
@@ -547,8 +551,8 @@ namespace dmglAction
                         }
 
                         ArrayList list = new ArrayList();
-                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb select '" + Czy.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid.TrimEnd(',') + ") and zdlbid not in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb where yhid='" + Czy.yhid + "')");
-                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_xm select '" + Czy.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,last_modified from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_xm where zdlbid in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid.TrimEnd(',') + ")) and zdxmid not in (select zdxmid from " + ConfigSetting._US + ".dbo." + "dm_sjzd_xm where yhid='" + Czy.yhid + "')");
+                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb select '" + Czy.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid + "'') and zdlbid not in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb where yhid='" + Czy.yhid + "')");
+                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_xm select '" + Czy.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,last_modified from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_xm where zdlbid in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid + "'')) and zdxmid not in (select zdxmid from " + ConfigSetting._US + ".dbo." + "dm_sjzd_xm where yhid='" + Czy.yhid + "')");
                         DBCore.DbHelper.ExecuteSqlTran(list);
                         this._p.code = OtherHelper.StatusCode._ok;
                         this._p.msg = "字典下载完毕";
@@ -686,7 +690,7 @@ namespace dmglAction
                     {
                         this._p.msg = "项目名称不能为空";
                     }
-                    else if (string.IsNullOrEmpty(model.zdlbid))
+                    else if (string.IsNullOrEmpty(model.zdlbid) || lbinfo == null)
                     {
                         this._p.msg = "项目类别不明确";
                     }

@@ -102,7 +102,7 @@ namespace dmglAction
                         _p.msg = "无效的量表或项目信息";
                     }
                 }
-                if (arrList.Count > 0)
+                if (arrList.Count > 0 && string.IsNullOrEmpty(_p.msg))
                 {
                     //采用事物批量提交
                     DbHelper.ExecuteSqlTran(arrList);
@@ -132,7 +132,7 @@ namespace dmglAction
                 string xmid = jb["xmid"] == null ? string.Empty : jb["xmid"].ToString();
                 string pfxid = jb["pfxid"] == null ? string.Empty : jb["pfxid"].ToString();
                 string type = jb["type"] == null ? string.Empty : jb["type"].ToString();
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb olb = bDmlb.GetModel(Czy.yhid, lbid);
                 dm_lb_xm oxm = bDmlbxm.GetModel(Czy.yhid, xmid);
                 if (olb != null && oxm != null)
@@ -296,7 +296,7 @@ namespace dmglAction
                 string lbid = jb["lbid"] == null ? string.Empty : jb["lbid"].ToString();
                 string pgid = jb["pgid"] == null ? string.Empty : jb["pgid"].ToString();
                 string type = jb["type"] == null ? string.Empty : jb["type"].ToString();
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_lb", type == "delete" ? type : "edit");
                 dm_lb olb = bDmlb.GetModel(Czy.yhid, lbid);
                 if (olb != null)
                 {
@@ -426,7 +426,7 @@ namespace dmglAction
                 JObject jb = JObject.Parse(_p.bodyinfo);
 
                 //业务处理
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", "browse");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", "edit");
                 string wtid = jb["wtid"] == null ? string.Empty : jb["wtid"].ToString();
                 dm_wtjd om = bDmwtjd.GetModel(Czy.yhid, wtid);
                 bool xznbs = false;
@@ -450,6 +450,10 @@ namespace dmglAction
                 om.bz = jb["bz"] == null ? string.Empty : Convert.ToString(jb["bz"]);
                 om.last_modified = DateTime.Now;
                 StringBuilder sbInfo = new StringBuilder();
+                if (om.dwid != Czy.dwid)
+                {
+                    sbInfo.Append("非本单位数据不能操作");
+                }
                 if (string.IsNullOrEmpty(om.wtda))
                 {
                     sbInfo.Append("问题答案不能为空!");
@@ -508,7 +512,7 @@ namespace dmglAction
                 JObject jb = JObject.Parse(_p.bodyinfo);
 
                 //业务处理
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", "edit");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_wtjd", (string)jb["type"] == "delete" ? "delete" : "edit");
                 string wtid = jb["wtid"] == null ? string.Empty : jb["wtid"].ToString();
                 dm_wtjd om = bDmwtjd.GetModel(Czy.yhid, wtid);
                 string type = jb["type"] == null ? string.Empty : jb["type"].ToString();
@@ -678,6 +682,10 @@ namespace dmglAction
             try
             {
                 _p._hr = _hr;
+                //登录操作员的人脸采集权限
+                defaultParame login = AuthCheck.loginAuthorCheck(_hr);
+                loginCzy Czy = bDmqxglczy.LoadCzy(login.author.yhid, login.author.userid);
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_face", "edit");
                 #region 学生数据
                 try
                 {
@@ -692,15 +700,15 @@ namespace dmglAction
                         string folder = string.IsNullOrEmpty((string)_p._hr.Query["folder"]) ? "zip" : (string)_p._hr.Query["folder"];
                         string extendName = Path.GetExtension(file.FileName);
                         string bjid = (string)_p._hr.Query["bjid"];
-                        string yhid = (string)_p._hr.Query["yhid"];
-                        string dwid = (string)_p._hr.Query["dwid"];
-                        FileUploadSave(file, root, "", folder, extendName, (info) =>
+                        string yhid = Czy.yhid;
+                        string dwid = Czy.dwid;
+                        FileUploadSave(file, root, Guid.NewGuid().ToString("N") + "_", folder, extendName, (info) =>
                         {
                             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                             JObject oj = JObject.Parse(info);
                             string url = oj["url"].ToString();
                             string zippath = Path.Combine(currentDir, url.Replace('/', Path.DirectorySeparatorChar));
-                            string tempzippath = Path.Combine(currentDir, "files", "zip", "Temp");
+                            string tempzippath = Path.Combine(currentDir, "files", "zip", "Temp", Path.GetFileNameWithoutExtension(zippath));
                             if (!Directory.Exists(tempzippath))
                             {
                                 Directory.CreateDirectory(tempzippath);
@@ -763,6 +771,7 @@ namespace dmglAction
                                 }
                                 catch (Exception ex)
                                 {
+                                    LogWrite.LogCreate(fi.Name + "：" + ex.Message.ToString(), "facePlCreate");
                                     continue;
                                 }
                             }
@@ -771,6 +780,7 @@ namespace dmglAction
                             {
                                 File.Delete(zippath);
                             }
+                            Directory.Delete(tempzippath, true);
                             Task t = new Task(() =>
                             {
                                 #region 人脸接口刷新最新数据

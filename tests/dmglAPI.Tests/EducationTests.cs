@@ -53,12 +53,25 @@ namespace dmglAPI.Tests
             return JObject.Parse(File.ReadAllText(Path.Combine(app.DataRoot, "HKISAPI", "device.json")));
         }
 
-        async Task<JObject> Upload(string action, string query, string name, byte[] content)
+        async Task<JObject> Upload(string action, string query, string name, byte[] content, string token)
         {
-            using MultipartFormDataContent form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(content), "file", name);
-            HttpResponseMessage response = await app.Client.PostAsync(U + action + "?" + query, form);
+            using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, U + action + "?" + query);
+            request.Content = new MultipartFormDataContent { { new ByteArrayContent(content), "file", name } };
+            request.Headers.Authorization = token == null ? null : new AuthenticationHeaderValue("Bearer", token);
+            HttpResponseMessage response = await app.Client.SendAsync(request);
             return JObject.Parse(await response.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>本校一名只有给定权限（对象.操作）的操作员，返回其登录令牌</summary>
+        async Task<string> Operator(School s, params string[] qx)
+        {
+            string phone = "136" + new Random().Next(10000000, 99999999);
+            string jsid = (string)(await app.Ok(U + "jsSave", new { jsmc = "教师" + phone, jsjbmc = "2.教师" }, s.token))["jsid"];
+            var qxlist = qx.Select(q => q.Split('.')).GroupBy(q => q[0]).Select(g => new { dxlbdm = g.Key, children = g.Select(q => new { czdm = q[1], @checked = true }) });
+            await app.Ok(U + "jsqxSave", new { jsid, yylist = new[] { new { yyid = "200", @checked = true } }, qxlist }, s.token);
+            string ryid = (string)(await app.Ok(U + "bmrySave", new { xm = "教师", lxdh = phone, dzyx = phone + "@x.cn", bmid = "3", zw = "教师", rzsj = "2024-01-01" }, s.token))["ryid"];
+            await app.Ok(U + "czySave", new { dwid = s.dwid, ryid, mm = "Pass1234", czyjbmc = "2.教师", jslist = new[] { jsid } }, s.token);
+            return await app.Login(phone, "Pass1234");
         }
 
         [Fact]
@@ -103,12 +116,14 @@ namespace dmglAPI.Tests
             string admin = (string)g1["cjrid"];
             g1 = await app.Ok(U + "njxxSave", new { njid = g1["njid"], nj = 1, njmc = "一年级", njlx = "小学", njzzid = admin, mid = "M1" }, s.token);
             await app.Ok(U + "njxxState", new { njid = (await Grade(s, 2, "二年级"))["njid"], type = "delete" }, s.token);
-            JToken g2 = await Grade(s, 2, "二年级");
+            JToken g2 = await Grade(s, 2, "二年级'");
             JToken c1 = await app.Ok(U + "bjxxSave", new { njid = g1["njid"], bj = 1, bjmc = "一(1)班", bjlx = "普通", bzrid = admin, fbzrid = admin }, s.token);
             Assert.Equal("管理员", (string)c1["bzr"]);
             JToken c2 = await app.Ok(U + "bjxxSave", new { njid = g1["njid"], bj = 2, bjmc = "一(2)班", bjlx = "普通", bzrid = admin }, s.token);
             await app.Ok(U + "bjxxSave", new { njid = g2["njid"], bj = 1, bjmc = "二(1)班", bjlx = "普通", bzrid = "无" }, s.token);
             Assert.Equal("无效的年级信息", (string)(await app.Post(U + "bjxxSave", new { njid = "none", bj = 1, bjmc = "x", bjlx = "普通", bzrid = admin }, s.token))["msg"]);
+            string gradeOnly = await Operator(s, "dm_xx_njxx.add", "dm_xx_njxx.edit");
+            Assert.Equal("当前操作员无【dm_xx_bjxx.add】操作权限", (string)(await app.Post(U + "bjxxSave", new { njid = g1["njid"], bj = 3, bjmc = "一(3)班", bjlx = "普通", bzrid = admin }, gradeOnly))["msg"]);
 
             JToken list = await app.Ok(U + "bjxxlist", new { njid = g1["njid"] }, s.token);
             Assert.Equal(new[] { "一(1)班", "一(2)班" }, list.Select(c => (string)c["label"]));
@@ -166,7 +181,8 @@ namespace dmglAPI.Tests
             JToken mx = await app.Ok(U + "lbxmmxSave", new { lbid, xmid = xm["xmid"], xh = 1, pfsm = "从不", fz = 0 }, s.token);
             await app.Ok(U + "lbxmmxPlSave", new[] { new { lbid, xmid = xm["xmid"], pfxid = (string)mx["pfxid"], xh = 1, pfsm = "没有", fz = 0 }, new { lbid, xmid = xm["xmid"], pfxid = "", xh = 2, pfsm = "总是", fz = 60 } }, s.token);
             Assert.Equal(new[] { "没有", "总是" }, (await app.Ok(U + "lbxmmxlist", new { lbid, xmid = xm["xmid"] }, s.token)).Select(x => (string)x["pfsm"]));
-            Assert.Equal("分值不能超过该项的总分值!", (string)(await app.Post(U + "lbxmmxPlSave", new[] { new { lbid, xmid = xm["xmid"], pfsm = "过高", fz = 99 } }, s.token))["msg"]);
+            Assert.Equal("分值不能超过该项的总分值!", (string)(await app.Post(U + "lbxmmxPlSave", new[] { new { lbid, xmid = xm["xmid"], pfsm = "偶尔", fz = 10 }, new { lbid, xmid = xm["xmid"], pfsm = "过高", fz = 99 } }, s.token))["msg"]);
+            Assert.Equal(2, (await app.Ok(U + "lbxmmxlist", new { lbid, xmid = xm["xmid"] }, s.token)).Count());
 
             Assert.Equal("分值不能大于量表总分!", (string)(await app.Post(U + "lbpfSave", new { lbid, fz1 = 50, fz2 = 101, fzsm = "重度" }, s.token))["msg"]);
             JToken pf = await app.Ok(U + "lbpfSave", new { lbid, fz1 = 50, fz2 = 100, fzsm = "焦虑", jkjy = "就医" }, s.token);
@@ -179,6 +195,11 @@ namespace dmglAPI.Tests
             Assert.Equal(2, full["pfxm"].Count());
             Assert.Equal("正常", (string)full["fzmx"][0]["fzsm"]);
 
+            string editOnly = await Operator(s, "dm_lb.browse", "dm_lb.edit");
+            foreach ((string job, object state) in new (string, object)[] { ("lbpfState", new { lbid, pgid = pf["pgid"], type = "delete" }), ("lbxmmxState", new { lbid, xmid = xm["xmid"], pfxid = mx["pfxid"], type = "delete" }), ("lbxmState", new { lbid, xmid = xm2["xmid"], type = "delete" }), ("lbState", new { lbid, type = "delete" }) })
+            {
+                Assert.Equal("当前操作员无【dm_lb.delete】操作权限", (string)(await app.Post(U + job, state, editOnly))["msg"]);
+            }
             await app.Ok(U + "lbpfState", new { lbid, pgid = pf["pgid"], type = "delete" }, s.token);
             Assert.Single(await app.Ok(U + "lbpflist", new { lbid }, s.token));
             await app.Ok(U + "lbxmmxState", new { lbid, xmid = xm["xmid"], pfxid = mx["pfxid"], type = "delete" }, s.token);
@@ -207,6 +228,13 @@ namespace dmglAPI.Tests
             await app.Ok(U + "wtjdSave", new { wtfl = "学校教育", xh = 1, wtlr = "作业多吗？", wtda = "适量" }, s.token);
             JToken edited = await app.Ok(U + "wtjdSave", new { wtid = wt["wtid"], wtfl = "学生安全", xh = 2, wtlr = "溺水如何预防？", wtda = "结伴并有大人陪同" }, s.token);
             Assert.Equal((string)wt["wtid"], (string)edited["key"]);
+            string browseOnly = await Operator(s, "dm_wtjd.browse");
+            Assert.Equal("当前操作员无【dm_wtjd.edit】操作权限", (string)(await app.Post(U + "wtjdSave", new { wtfl = "学生安全", xh = 3, wtlr = "火灾？", wtda = "报警" }, browseOnly))["msg"]);
+            string editOnly = await Operator(s, "dm_wtjd.browse", "dm_wtjd.edit");
+            Assert.Equal("当前操作员无【dm_wtjd.delete】操作权限", (string)(await app.Post(U + "wtjdState", new { wtid = wt["wtid"], type = "delete" }, editOnly))["msg"]);
+            JToken other = await app.Ok(U + "wtjdSave", new { wtfl = "学校教育", xh = 2, wtlr = "校服？", wtda = "统一" }, s.token);
+            app.Sql("update dmgl_edu.dbo.dm_wtjd set dwid='other' where wtid='" + other["wtid"] + "'");
+            Assert.Equal("非本单位数据不能操作", (string)(await app.Post(U + "wtjdSave", new { wtid = other["wtid"], wtfl = "学校教育", xh = 2, wtlr = "校服？", wtda = "自选" }, s.token))["msg"]);
 
             JToken dw = (await app.Ok(U + "wtjdTree", new { }, s.token))[0];
             JToken safety = dw["children"].Single(f => (string)f["key"] == "学生安全")["children"];
@@ -224,21 +252,27 @@ namespace dmglAPI.Tests
         public async Task UploadedFileIsServedAndDeletedOnlyByItsUnit()
         {
             School s = await NewSchool();
-            JObject up = await Upload("FileUpload", "folder=doc&yhid=" + s.yhid + "&dwid=" + s.dwid, "note.txt", new byte[] { 65, 66, 67 });
+            JObject up = await Upload("FileUpload", "folder=doc", "note.txt", new byte[] { 65, 66, 67 }, s.token);
             Assert.Equal("文件上传成功", (string)up["msg"]);
             string url = (string)up["result"]["fileurl"];
             Assert.StartsWith("files/doc/", url);
             Assert.Equal("3.00B", (string)up["result"]["filesize"]);
             Assert.Equal("ABC", await app.Client.GetStringAsync("/" + url));
 
-            JObject other = await Upload("FileUpload", "yhid=" + s.yhid + "&dwid=other", "b.txt", new byte[] { 1 });
+            Assert.Equal(s.dwid, (string)up["result"]["dwid"]);
+            JObject other = await Upload("FileUpload", "", "b.txt", new byte[] { 1 }, s.token);
+            app.Sql("update dmgl_edu.dbo.sj_files_url set dwid='other' where fileid='" + other["result"]["fileid"] + "'");
             Assert.Equal("非上传单位不能删除", (string)(await app.Post(U + "FileDelete", new { fileid = other["result"]["fileid"] }, s.token))["msg"]);
             Assert.Equal("数据删除完成", (string)(await app.Post(U + "FileDelete", new { fileid = up["result"]["fileid"] }, s.token))["msg"]);
             Assert.False(File.Exists(Path.Combine(app.DataRoot, url)));
             Assert.Equal("未找到有效的信息", (string)(await app.Post(U + "FileDelete", new { fileid = "none" }, s.token))["msg"]);
 
-            Assert.Equal("非法文件", (string)(await Upload("FileUpload", "yhid=" + s.yhid + "&dwid=" + s.dwid, "run.exe", new byte[] { 1 }))["msg"]);
-            Assert.Equal("没有接收到文件", (string)(await Upload("FileUpload", "yhid=" + s.yhid, "empty.txt", new byte[0]))["msg"]);
+            Assert.Equal("非法文件", (string)(await Upload("FileUpload", "", "run.exe", new byte[] { 1 }, s.token))["msg"]);
+            Assert.Equal("没有接收到文件", (string)(await Upload("FileUpload", "", "empty.txt", new byte[0], s.token))["msg"]);
+            string outside = "dmgl-out-" + Guid.NewGuid().ToString("N");
+            Assert.Equal("非法文件", (string)(await Upload("FileUpload", "folder=../../" + outside, "a.txt", new byte[] { 1 }, s.token))["msg"]);
+            Assert.False(Directory.Exists(Path.Combine(app.DataRoot, "..", outside)));
+            Assert.Equal("未登录或登录已失效，请重新登录", (string)(await Upload("FileUpload", "", "a.txt", new byte[] { 1 }, null))["msg"]);
         }
 
         [Fact]
@@ -249,7 +283,7 @@ namespace dmglAPI.Tests
             string bjid = (string)(await app.Ok(U + "bjxxSave", new { njid = g["njid"], bj = 1, bjmc = "一班", bjlx = "普通", bzrid = "无" }, s.token))["bjid"];
             string[] x = Enumerable.Range(0, 4).Select(i => Guid.NewGuid().ToString("N")).ToArray();
             JObject faces() => (JObject)Device()["M1"][(string)g["fdid"]]["faces"];
-            async Task<JObject> Photo(string xsid, string name) => await Upload("FileUpload", "folder=XSXX&dyb=sj_xx_xsxx&dybid=" + xsid + "&yhid=" + s.yhid + "&dwid=" + s.dwid, name, new byte[100 * 1024]);
+            async Task<JObject> Photo(string xsid, string name) => await Upload("FileUpload", "folder=XSXX&dyb=sj_xx_xsxx&dybid=" + xsid, name, new byte[100 * 1024], s.token);
 
             async Task<string> Modelled(string expected)
             {
@@ -274,9 +308,15 @@ namespace dmglAPI.Tests
                     e.Write(new byte[] { 0xFF, 0xD8, 3 });
                 }
             }
-            JObject pl = await Upload("facePlCreate", "bjid=" + bjid + "&yhid=" + s.yhid + "&dwid=" + s.dwid, "photos.zip", zip.ToArray());
+            Assert.Equal("未登录或登录已失效，请重新登录", (string)(await Upload("facePlCreate", "bjid=" + bjid + "&yhid=" + s.yhid + "&dwid=" + s.dwid, "photos.zip", zip.ToArray(), null))["msg"]);
+            Assert.False(File.Exists(Path.Combine(app.DataRoot, "files", "XSXX", "李四_002.jpg")));
+            // 此前上传留下的照片不混入本次
+            Directory.CreateDirectory(Path.Combine(app.DataRoot, "files", "zip", "Temp"));
+            File.WriteAllBytes(Path.Combine(app.DataRoot, "files", "zip", "Temp", "张三_001.jpg"), new byte[] { 0xFF, 0xD8, 1 });
+            JObject pl = await Upload("facePlCreate", "bjid=" + bjid, "photos.zip", zip.ToArray(), s.token);
             Assert.Equal("上传完成，已转入后台处理", (string)pl["msg"]);
             Assert.True(File.Exists(Path.Combine(app.DataRoot, "files", "XSXX", "李四_002.jpg")));
+            Assert.False(File.Exists(Path.Combine(app.DataRoot, "files", "XSXX", "张三_001.jpg")));
             Assert.Equal("处理完成,成功2条,失败0条", await Modelled("处理完成,成功2条,失败0条"));
             Assert.Equal(new[] { x[1], x[2] }.OrderBy(i => i), faces().Properties().Select(p => (string)p.Value["xsid"]).OrderBy(i => i));
 

@@ -275,6 +275,13 @@ namespace dmglAPI.Tests
             Assert.Equal("30", (string)Find((await Ok("xtszGrid", new { yyid = "100" }, t))["list"], "sjid", "100002")["dqz"]);
             Assert.Equal("取值范围不能为空", await Msg("xtszSave", new { sjid = "100003", pzlx = "pub", bz = "b" }, t));
             await Ok("xtszSave", new { sjid = "100002", pzlx = "pri", dwid, dqz = "60" }, t);
+            string cid = (string)(await Ok("dwinfoSave", new { dwid_f = dwid, dwmc = "分校", dwlb = "分公司", zzjhdm = "91350102MA00000051", dqid = "350102", dwjb = 1 }, t))["dwid"];
+            string jsid = (string)(await Ok("jsSave", new { jsmc = "配置员", jsjbmc = "2.配置员" }, t))["jsid"];
+            await Ok("jsqxSave", new { jsid, yylist = new[] { new { yyid = "100", @checked = true } }, qxlist = new[] { new { dxlbdm = "dm_xtsz", children = new[] { new { czdm = "edit", @checked = true } } } } }, t);
+            string phone = "136" + new System.Random().Next(10000000, 99999999);
+            string ryid = (string)(await Ok("bmrySave", new { xm = "配置员", lxdh = phone, dzyx = phone + "@x.cn", bmid = "3", zw = "干事", rzsj = "2024-01-01" }, t))["ryid"];
+            await Ok("czySave", new { dwid = cid, ryid, mm = "Pass1234", czyjbmc = "2.配置员", jslist = new[] { jsid } }, t);
+            Assert.Equal("本单位配置只有本单位管理或上级管理员才能设置", await Msg("xtszSave", new { sjid = "100002", pzlx = "pri", dwid, dqz = "1" }, await app.Login(phone, "Pass1234")));
             JToken tree = await Ok("xtszTree", new { }, t);
             Assert.Equal(dwid, (string)tree[1]["children"][0]["key"]);
             JToken pri = await Ok("xtszGrid", new { yyid = "100", pzlx = "pri", dwid }, t);
@@ -335,6 +342,8 @@ namespace dmglAPI.Tests
             Assert.True((bool)lb["isLeaf"]);
             await Ok("sjzdSave", new { zdxmid = "", zdlbid = "100001004", mc = "汉族" }, t);
             Assert.Equal("01", (string)(await Ok("sjzdGrid", new { zdlbid = "100001004" }, t))["list"].Single()["dm"]);
+            app.Sql("update dmgl_us.dbo.dm_sjzd_lb set zt=1 where zdlbid_f='-1' and yhid='" + (await Ok("yhzInfo", new { }, t))["yhid"] + "'");
+            await Ok("sjzdLbSave", new { yyid = "10'0", mc = "自定义" }, t);
         }
 
         [Fact]

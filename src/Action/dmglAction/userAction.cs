@@ -46,7 +46,7 @@ namespace dmglAction
                     if (isAdd)
                     {
                         //当前最大ID
-                        var objmax = DbHelper.GetSingle("select top 1 zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where zdlbid_f='" + fzdlbid + "' and yhid='" + Czy.yhid + "' and zt=0 order by convert(bigint,zdlbid) desc");
+                        var objmax = DbHelper.GetSingle("select top 1 zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where zdlbid_f=@p0 and yhid='" + Czy.yhid + "' and zt=0 order by convert(bigint,zdlbid) desc", fzdlbid);
                         if (objmax != null)
                         {
                             var np = Convert.ToInt64(objmax);
@@ -87,7 +87,7 @@ namespace dmglAction
                 {
                     _p.msg = "模块分类不能为空";
                 }
-                var obj = DbHelper.GetSingle("select zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where yyid='" + pModel.yyid?.Replace("'", "''") + "' and mc='" + pModel.mc?.Replace("'", "''") + "' and zt=0 and yhid='" + Czy.yhid + "' and zdlbid<>'" + pModel.zdlbid + "'");
+                var obj = DbHelper.GetSingle("select zdlbid from " + ConfigSetting._US + ".dbo.dm_sjzd_lb where yyid=@p0 and mc=@p1 and zt=0 and yhid='" + Czy.yhid + "' and zdlbid<>@p2", pModel.yyid, pModel.mc, pModel.zdlbid);
                 if (obj != null)
                 {
                     _p.msg = "已有相同名称的字典值存在";
@@ -160,6 +160,9 @@ namespace dmglAction
             _p._hr = _hr;
             try
             {
+                //登录操作员
+                defaultParame login = AuthCheck.loginAuthorCheck(_hr);
+                loginCzy Czy = bDmqxglczy.LoadCzy(login.author.yhid, login.author.userid);
                 if (file == null || file.Length == 0)
                 {
                     _p.msg = "没有接收到文件";
@@ -173,8 +176,8 @@ namespace dmglAction
                     var dyb = _p._hr.Query["dyb"];
                     var dybid = _p._hr.Query["dybid"];
                     var filename = file.FileName.Replace(fileNameEx, "");
-                    var yhid = _p._hr.Query["yhid"];
-                    var dwid= _p._hr.Query["dwid"];
+                    var yhid = Czy.yhid;
+                    var dwid = Czy.dwid;
                     var model = bSjfilesurl.GetModel(yhid, fileid);
                     bool _isadd = false;
                     if (model == null)
@@ -235,7 +238,10 @@ namespace dmglAction
                                             }
                                         }
                                     }
-                                    catch (Exception) { }
+                                    catch (Exception ex)
+                                    {
+                                        LogWrite.LogCreate(ex.Message.ToString(), "xsFaceAdd");
+                                    }
                                 });
                                 task.Start();
                             }
@@ -331,6 +337,11 @@ namespace dmglAction
                     || fileNameEx == ".zip"
                     || fileNameEx == ".rar")
                 {
+                    //文件只存放在files目录之内
+                    if (!Path.GetFullPath(Path.Combine(root, FolderName, key + file.FileName)).StartsWith(Path.GetFullPath("files") + Path.DirectorySeparatorChar))
+                    {
+                        throw new Exception("非法文件");
+                    }
                     _url = root + "/";
                     if (!string.IsNullOrEmpty(FolderName))
                     {
@@ -345,7 +356,7 @@ namespace dmglAction
                     using (var stream = System.IO.File.Create(filePath))
                     {
                         file.CopyTo(stream);
-                        var sizenumber = file.Length >= 1024 * 1024 ? file.Length / (1024 * 1024) : (file.Length >= 1024 ? file.Length / 1024 : file.Length);
+                        var sizenumber = file.Length >= 1024 * 1024 ? file.Length / (1024m * 1024m) : (file.Length >= 1024 ? file.Length / 1024m : file.Length);
                         var sizeunit = file.Length >= 1024 * 1024 ? "Mb" : (file.Length >= 1024 ? "Kb" : "B");
                         size = sizenumber.ToString("0.00") + sizeunit;
                         _url += fileName;
@@ -602,13 +613,13 @@ namespace dmglAction
                                 foreach (dm_xx_njxx nj in njList)
                                 {
                                     var newnj = nj.nj + 1;
-                                    List<dm_xx_njxx> newnjList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and nj='" + newnj.ToString() + "' and njlx='" + nj.njlx + "' and zt=0 order by nj asc");
+                                    List<dm_xx_njxx> newnjList = bDmxxnjxx.GetModelFilter(Czy.yhid, " and dwid='" + Czy.dwid + "' and nj='" + newnj.ToString() + "' and njlx=@p0 and zt=0 order by nj asc", nj.njlx);
                                     if (newnjList.Count == 0)
                                     {
                                         List<dm_xx_bjxx> bjList = bDmxxbjxx.GetModelFilter(pModel.yhid, " and njid='" + nj.njid + "' and dwid='" + nj.dwid + "' and ty=0 and zt=0 order by bj asc");
                                         for (int i = 0; i < bjList.Count; i++)
                                         {
-                                            arrsql.Add("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='-',njmc='-',bjid='-',bjmc='-',ty=1,ty_sj=getdate(),ty_yy='毕业',ty_sm='升班最高年级自动作毕业处理',ty_djr='" + Czy.xm + "',ty_djrid='" + Czy.ryid + "' where dwid='" + pModel.dwid + "' and njid='" + bjList[i].njid + "' and bjid='" + bjList[i].bjid + "'");
+                                            arrsql.Add(new object[] { "update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='-',njmc='-',bjid='-',bjmc='-',ty=1,ty_sj=getdate(),ty_yy='毕业',ty_sm='升班最高年级自动作毕业处理',ty_djr=@p0,ty_djrid='" + Czy.ryid + "' where dwid='" + pModel.dwid + "' and njid='" + bjList[i].njid + "' and bjid='" + bjList[i].bjid + "'", Czy.xm });
                                         }
                                     }
                                     else
@@ -631,7 +642,7 @@ namespace dmglAction
                                                     newbjList[i].last_modified = DateTime.Now;
                                                     arrsql.Add(bDmxxbjxx.UpdateSql(newbjList[i]));
                                                     //学生信息更新年级部分
-                                                    arrsql.Add("update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='" + newnjmodel.njid + "',njmc='" + newnjmodel.njmc + "',bjid='" + newbjList[i].bjid + "',bjmc='" + newbjList[i].bjmc + "' where dwid='" + pModel.dwid + "' and njid='" + thisbjList[i].njid + "' and bjid='" + thisbjList[i].bjid + "'");
+                                                    arrsql.Add(new object[] { "update " + ConfigSetting._EDU + ".dbo.sj_xx_xsxx set njid='" + newnjmodel.njid + "',njmc=@p0,bjid='" + newbjList[i].bjid + "',bjmc=@p1 where dwid='" + pModel.dwid + "' and njid='" + thisbjList[i].njid + "' and bjid='" + thisbjList[i].bjid + "'", newnjmodel.njmc, newbjList[i].bjmc });
                                                 }
                                                 newnjmodel.njzz = pModel.njzz;
                                                 newnjmodel.njzzid = pModel.njzzid;

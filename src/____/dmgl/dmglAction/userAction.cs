@@ -26,7 +26,7 @@ namespace dmglAction {
                 string njid = ParJo["njid"] == null ? string.Empty : ParJo["njid"].ToString();
                 string bjid = ParJo["bjid"] == null ? string.Empty : ParJo["bjid"].ToString();
 
-                CheckOperator.AppCheckOperator( Czy.czyid, "dm_xx_njxx", string.IsNullOrEmpty( bjid ) ? "add" : "edit" );
+                CheckOperator.AppCheckOperator( Czy.czyid, "dm_xx_bjxx", string.IsNullOrEmpty( bjid ) ? "add" : "edit" );
 
                 dm_xx_njxx djn = bDmxxnjxx.GetModel( Czy.yhid, njid );
 
@@ -482,7 +482,7 @@ namespace dmglAction {
 
                 string type = ParJo["type"] == null ? string.Empty : ParJo["type"].ToString();
 
-                CheckOperator.AppCheckOperator( Czy.czyid, "dm_lb", "edit" );
+                CheckOperator.AppCheckOperator( Czy.czyid, "dm_lb", type=="delete" ? type : "edit" );
 
 
                 dm_lb lb = bDmlb.GetModel( Czy.yhid, lbid );
@@ -676,7 +676,7 @@ namespace dmglAction {
 
                 string type = ParJo["type"] == null ? string.Empty : ParJo["type"].ToString();
 
-                CheckOperator.AppCheckOperator( Czy.czyid, "dm_lb", "edit" );
+                CheckOperator.AppCheckOperator( Czy.czyid, "dm_lb", type=="delete" ? type : "edit" );
 
                 dm_lb lb = bDmlb.GetModel( Czy.yhid, lbid );
 
