@@ -3010,8 +3010,9 @@ namespace dmglAction
             {
                 JObject ObjBody = JObject.Parse(_p.bodyinfo);
                 string userid = ObjBody["userid"].ToString();
-                string username = ObjBody["username"].ToString();
+                string username = Czy.xm;
                 string sjid = ObjBody["sjid"].ToString();
+                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "sj_yw_yybbgl", "browse");
                 sj_yw_yybbgl model = bSjywyybbgl.GetModel("000000", sjid);
                 if (model != null)
                 {
@@ -3072,7 +3073,8 @@ namespace dmglAction
             {
                 fileNameEx = Path.GetExtension(file.FileName);
             }
-            if (fileNameEx == ".png" || fileNameEx == ".jpg" || fileNameEx == ".jgeg" || fileNameEx == ".gif" || fileNameEx == ".txt" || fileNameEx == ".pdf" || fileNameEx == ".docx" || fileNameEx == ".xlsx" || fileNameEx == ".mp4" || fileNameEx == ".mp3" || fileNameEx == ".wav" || fileNameEx == ".wma" || fileNameEx == ".amr" || fileNameEx == ".zip" || fileNameEx == ".rar")
+            if ((fileNameEx == ".png" || fileNameEx == ".jpg" || fileNameEx == ".jpeg" || fileNameEx == ".gif" || fileNameEx == ".txt" || fileNameEx == ".pdf" || fileNameEx == ".docx" || fileNameEx == ".xlsx" || fileNameEx == ".mp4" || fileNameEx == ".mp3" || fileNameEx == ".wav" || fileNameEx == ".wma" || fileNameEx == ".amr" || fileNameEx == ".zip" || fileNameEx == ".rar")
+                && Path.GetFullPath(Path.Combine(root, FolderName, key + fileNameEx)).StartsWith(Path.GetFullPath("files") + Path.DirectorySeparatorChar))
             {
                 //获取域名前缀
                 _url = root + "/" + FolderName + "/";
@@ -3081,13 +3083,13 @@ namespace dmglAction
                     Directory.CreateDirectory(Path.Combine(root, FolderName));                   
                 }
                 //生成文件名
-                string fileName = key + Path.GetExtension(file.FileName);
+                string fileName = key + fileNameEx;
                 //你上传文件的物理路径
                 string filePath = Path.Combine(Path.Combine(root, FolderName), fileName);
                 using (var stream = System.IO.File.Create(filePath))
                 {
                     await file.CopyToAsync(stream);
-                    decimal sizenumber = file.Length >= (1024 * 1024) ? (file.Length / (1024 * 1024)) : (file.Length >= 1024 ? file.Length / 1024 : file.Length);
+                    decimal sizenumber = file.Length >= (1024 * 1024) ? (file.Length / (1024m * 1024)) : (file.Length >= 1024 ? file.Length / 1024m : file.Length);
                     string sizeunit = file.Length >= (1024 * 1024) ? "Mb" : (file.Length >= 1024 ? "Kb" : "B");
                     size = sizenumber.ToString("0.00") + sizeunit;
                     _url = _url + fileName;

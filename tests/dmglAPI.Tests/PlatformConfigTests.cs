@@ -183,6 +183,8 @@ namespace dmglAPI.Tests
             byte[] content = System.Text.Encoding.UTF8.GetBytes("update package " + n);
             Assert.Equal("非法文件", (string)(await Upload("/api/ywAction/FileUpload?root=files&sjid=" + sjid, "setup.exe", content))["msg"]);
             Assert.Equal("未找到有效的更新信息", (string)(await Upload("/api/ywAction/FileUpload?root=files&sjid=none", "v.zip", content))["msg"]);
+            Assert.Equal("非法文件", (string)(await Upload("/api/ywAction/FileUpload?root=db&sjid=" + sjid, "v.zip", content))["msg"]);
+            Assert.EndsWith(".zip", (string)(await Upload("/api/ywAction/FileUpload?root=files&fileNameEx=.zip&sjid=" + sjid, "setup.exe", content))["result"]["wjdz"]);
             JObject uploaded = await Upload("/api/ywAction/FileUpload?root=files&sjid=" + sjid, "v.zip", content);
             Assert.Equal("文件上传成功", (string)uploaded["msg"]);
             string wjdz = (string)uploaded["result"]["wjdz"];
@@ -197,7 +199,9 @@ namespace dmglAPI.Tests
             Assert.Equal("平台管理员", (string)record["xzr"]);
 
             Assert.Equal("非上传人不能删除", await Msg("/api/ywAction/FileDelete", new { userid = "u", username = "李四", sjid }, admin));
-            Assert.Equal("数据删除完成", await Msg("/api/ywAction/FileDelete", new { userid = "u", username = "张三", sjid }, admin));
+            Assert.Equal("非上传人不能删除", await Msg("/api/ywAction/FileDelete", new { userid = "u", username = "张三", sjid }, admin));
+            await app.Ok("/api/ywAction/infoSave", new { sjid, cpid, wjfl = "应用更新包", wjtitle = "升级包" + n, wjsm = "修复", scr = "平台管理员" }, admin);
+            Assert.Equal("数据删除完成", await Msg("/api/ywAction/FileDelete", new { userid = "u", username = "李四", sjid }, admin));
             Assert.Empty(await app.Ok("/api/ywAction/infolistload", new { cpid, wjfl = "应用更新包" }, admin));
             Assert.Equal(HttpStatusCode.NotFound, (await app.Client.GetAsync(new Uri(wjdz).PathAndQuery)).StatusCode);
         }
