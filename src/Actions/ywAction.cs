@@ -3593,7 +3593,7 @@ namespace dmglAction
                             infomodel.xh = Convert.ToInt32(indexTxt);
                         }
                         infomodel.infotype = ObjBody["infotype"] == null ? infomodel.infotype : Convert.ToString(ObjBody["infotype"]);
-                        infomodel.pinfo = ObjBody["pinfo"] == null ? infomodel.info : Convert.ToString(ObjBody["pinfo"]);
+                        infomodel.pinfo = ObjBody["pinfo"] == null ? infomodel.pinfo : Convert.ToString(ObjBody["pinfo"]);
                         infomodel.info = ObjBody["info"] == null ? infomodel.info : Convert.ToString(ObjBody["info"]);
                         infomodel.bz = ObjBody["bz"] == null ? infomodel.bz : Convert.ToString(ObjBody["bz"]);
                         infomodel.last_modified = DateTime.Now;
@@ -3715,8 +3715,10 @@ namespace dmglAction
                     string zsid = Request.Form["zsid"];
                     string sjid = Request.Form["sjid"];
                     string type = Request.Form["type"];
-                    string yhid = Request.Form["yhid"];
-                    string dwid = Request.Form["dwid"];
+                    _p = AuthHelper.AuthCheck.loginAuthorCheck(Request);
+                    AuthHelper.CheckOperator.AppCheckOperator(bDmqxglczy.LoadCzy(_p.author.yhid, _p.author.userid).czyid, "dm_zsk", "edit");
+                    string yhid = _p.author.yhid;
+                    string dwid = _p.author.dwid;
                     string folder = "ZSK";
                     string xh = Request.Form["xh"];
                     dm_zsk model = bDmzsk.GetModel(yhid, zsid);

@@ -267,7 +267,8 @@ namespace dmglAPI.Tests
             JToken withText = await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "save", infotype = "text", info = "第二段" }, admin);
             Assert.Equal(new[] { xh, xh + 1 }, withText["list"].Select(i => (int)i["xh"]));
             Dictionary<string, string> form = new Dictionary<string, string> { { "zsid", zsid }, { "yhid", "000000" }, { "dwid", "000000" }, { "infotype", "image" } };
-            Assert.Equal("内容提交完成", (string)(await Upload("/api/ywAction/zskFileUpload", "a.png", Png, form))["msg"]);
+            Assert.Equal("未登录或登录已失效，请重新登录", (string)(await Upload("/api/ywAction/zskFileUpload", "a.png", Png, form))["msg"]);
+            Assert.Equal("内容提交完成", (string)(await Upload("/api/ywAction/zskFileUpload", "a.png", Png, form, admin))["msg"]);
             JToken listed = (await app.Ok("/api/ywAction/zskSearch", new { }, admin)).Single(a => (string)a["zsid"] == zsid);
             JToken image = listed["list"].Single(i => (string)i["infotype"] == "image");
             Assert.Equal(new[] { xh, xh + 1, xh + 2 }, listed["list"].Select(i => (int)i["xh"]));
@@ -276,6 +277,8 @@ namespace dmglAPI.Tests
             Assert.Equal(new[] { ("第一段", xh), ("image", xh + 1), ("第二段", xh + 2) }, moved["list"].Select(i => ((string)i["infotype"] == "image" ? "image" : (string)i["info"], (int)i["xh"])));
             JToken cover = await app.Ok("/api/ywAction/zskState", new { zsid, type = "upload", imgBase = "data:image/png;base64," + Convert.ToBase64String(Png) }, admin);
             Assert.Equal(Png, await Fetch((string)cover["viewimgurl"]));
+            cover = await app.Ok("/api/ywAction/zskState", new { zsid, type = "upload", imgBase = "data:text/html;base64," + Convert.ToBase64String(Png) }, admin);
+            Assert.EndsWith(".png", (string)cover["viewimgurl"]);
             JToken removed = await app.Ok("/api/ywAction/zskInfoState", new { zsid, type = "delete", sjid = (string)withText["list"][0]["sjid"] }, admin);
             Assert.Equal(2, removed["list"].Count());
 
@@ -296,7 +299,7 @@ namespace dmglAPI.Tests
         }
 
         [Fact]
-        public async Task KnowledgeBaseFeedWritesSeriesArticlesAndFilesWithoutSignIn()
+        public async Task KnowledgeBaseFeedWritesSeriesAndArticlesWithoutSignInAndFilesOfTheSignedInUnit()
         {
             string groupname = "外部系列" + n;
             Assert.Equal("文章系列介绍信息不能为空", await Msg("/api/dataInit/zskGroupState", new { groupname }));
@@ -309,19 +312,22 @@ namespace dmglAPI.Tests
             object article = new { zsid, title = "外部文章" + n, description = "简介", liststyle = "视频", keywords = "a,b", author = "接口", tags = "心理", groupid, sfyc = true };
             Assert.Equal("作者不能为空", await Msg("/api/dataInit/zskSave", new { title = "外部文章" + n + "b", description = "d", liststyle = "l", keywords = "k" }));
             Assert.Equal("数据提交完成", await Msg("/api/dataInit/zskSave", article));
-            Assert.Equal("内容提交完成", await Msg("/api/dataInit/zskInfoState", new { zsid, infotype = "text", info = "正文" }));
+            Assert.Equal("内容提交完成", await Msg("/api/dataInit/zskInfoState", new { zsid, infotype = "text", info = "草稿", pinfo = "摘要" }));
+            string sjid = (string)(await app.Ok("/api/ywAction/zskSearch", new { }, await app.Admin())).Single(a => (string)a["zsid"] == zsid)["list"][0]["sjid"];
+            Assert.Equal("内容提交完成", await Msg("/api/dataInit/zskInfoState", new { zsid, sjid, info = "正文" }));
             Assert.Equal("图片上传完成", await Msg("/api/dataInit/zskState", new { zsid, imgBase = Convert.ToBase64String(Png) }));
             Dictionary<string, string> form = new Dictionary<string, string> { { "zsid", zsid }, { "yhid", "000000" }, { "dwid", "000000" }, { "infotype", "video" } };
             byte[] video = System.Text.Encoding.UTF8.GetBytes("mp4 " + n);
-            Assert.Equal("内容提交完成", (string)(await Upload("/api/dataInit/zskFileUpload", "v.mp4", video, form))["msg"]);
-            form["dwid"] = "other";
-            Assert.Equal("非本单位数据不能操作", (string)(await Upload("/api/dataInit/zskFileUpload", "v.mp4", video, form))["msg"]);
+            Assert.Equal("未登录或登录已失效，请重新登录", (string)(await Upload("/api/dataInit/zskFileUpload", "v.mp4", video, form))["msg"]);
+            Assert.Equal("无效的知识库内容", (string)(await Upload("/api/dataInit/zskFileUpload", "v.mp4", video, form, await app.NewTenant()))["msg"]);
+            Assert.Equal("内容提交完成", (string)(await Upload("/api/dataInit/zskFileUpload", "v.mp4", video, form, await app.Admin()))["msg"]);
 
             JToken listed = (await app.Ok("/api/ywAction/zskSearch", new { }, await app.Admin())).Single(a => (string)a["zsid"] == zsid);
             Assert.Equal(groupname, (string)listed["groupname"]);
             Assert.Equal("a;b", (string)listed["keywords"]);
             Assert.Equal(Png, await Fetch((string)listed["viewimgurl"]));
-            Assert.Equal("正文", (string)listed["list"].Single(i => (string)i["infotype"] == "text")["info"]);
+            JToken text = listed["list"].Single(i => (string)i["infotype"] == "text");
+            Assert.Equal(("正文", "摘要"), ((string)text["info"], (string)text["pinfo"]));
             Assert.Equal(video, await Fetch((string)listed["list"].Single(i => (string)i["infotype"] == "video")["info"]));
         }
     }

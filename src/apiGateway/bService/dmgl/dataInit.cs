@@ -901,7 +901,7 @@ namespace dmglAction
                 if (model != null)
                 {
                     string imgBase = jsonInfo["imgBase"] == null ? string.Empty : ((object)jsonInfo["imgBase"]).ToString();
-                    string thum_src = ImageHelper.Base64toHttpUrl(_p._hr, imgBase, model.zsid, "ZSK");
+                    string thum_src = ImageHelper.Base64toHttpUrl(hr, imgBase, model.zsid, "ZSK");
                     model.viewimgurl = thum_src;
                     model.last_modified = DateTime.Now;
                     bDmzsk.Update(model);
@@ -961,7 +961,7 @@ namespace dmglAction
                         bAdd = true;
                     }
                     info.infotype = jsonInfo["infotype"] == null ? info.infotype : Convert.ToString(jsonInfo["infotype"]);
-                    info.pinfo = jsonInfo["pinfo"] == null ? info.info : Convert.ToString(jsonInfo["pinfo"]);
+                    info.pinfo = jsonInfo["pinfo"] == null ? info.pinfo : Convert.ToString(jsonInfo["pinfo"]);
                     info.info = jsonInfo["info"] == null ? info.info : Convert.ToString(jsonInfo["info"]);
                     info.bz = jsonInfo["bz"] == null ? info.bz : Convert.ToString(jsonInfo["bz"]);
                     info.last_modified = DateTime.Now;
@@ -1011,8 +1011,9 @@ namespace dmglAction
                     string zsid = (string)Request.Form["zsid"];
                     string sjid = (string)Request.Form["sjid"];
                     string type = (string)Request.Form["type"];
-                    string yhid = (string)Request.Form["yhid"];
-                    string dwid = (string)Request.Form["dwid"];
+                    _p = AuthCheck.loginAuthorCheck(Request);
+                    string yhid = _p.author.yhid;
+                    string dwid = _p.author.dwid;
                     string folder = "ZSK";
                     dm_zsk model = bDmzsk.GetModel(yhid, zsid);
                     if (model != null)
