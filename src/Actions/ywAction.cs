@@ -488,6 +488,7 @@ namespace dmglAction
                         model.tjdwmc = dwxx.dwmc;
                     }
                 }
+                string sljg = model.gdsl_sljg;
                 model.gdsl_sljg = ObjBody["gdsl_sljg"] == null ? string.Empty : Convert.ToString(ObjBody["gdsl_sljg"]);
                 model.gdsl_sljgsm = ObjBody["gdsl_sljgsm"] == null ? string.Empty : Convert.ToString(ObjBody["gdsl_sljgsm"]);
                 model.last_modified = DateTime.Now;
@@ -520,9 +521,9 @@ namespace dmglAction
                 {
                     _p.msg = "无权提交改类型的工单";
                 }
-                else if (!add && !string.IsNullOrEmpty(model.gdsl_sljg))
+                else if (!add && !string.IsNullOrEmpty(sljg))
                 {
-                    _p.msg = "工单已是" + model.gdsl_sljg + "状态";
+                    _p.msg = "工单已是" + sljg + "状态";
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
@@ -916,7 +917,7 @@ namespace dmglAction
                         break;
                     case "区县":
                         model.xzjb = 4;
-                        model.bjdm = model.dqid.Length < 5 ? model.bjdm : "0" + model.dqid.Substring(4, 2);
+                        model.bjdm = model.dqid.Length < 6 ? model.bjdm : "0" + model.dqid.Substring(4, 2);
                         break;
                     case "乡镇/街道":
                         model.xzjb = 5;
@@ -1849,7 +1850,7 @@ namespace dmglAction
                     }
                     else
                     {
-                        model.cdid = cdid_f == "-1" ? (model.yyid + "01") : (cdid_f + "01");
+                        model.cdid = cdid_f == "-1" ? (yyid + "01") : (cdid_f + "01");
                     }
                     model.yhid = "000000";
                     model.dwid = "000000";
@@ -2819,7 +2820,7 @@ namespace dmglAction
                 model.ty = ObjBody["ty"] != null && Convert.ToBoolean(ObjBody["ty"]);
                 model.bz = ObjBody["bz"] == null ? string.Empty : Convert.ToString(ObjBody["bz"]);
                 model.sm = ObjBody["sm"] == null ? string.Empty : Convert.ToString(ObjBody["sm"]);
-                model.cjrq = DateTime.Now;
+                model.cjrq = add ? DateTime.Now : model.cjrq;
                 model.last_modified = DateTime.Now;
                 if (add)
                 {

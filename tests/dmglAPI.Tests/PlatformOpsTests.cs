@@ -130,6 +130,7 @@ namespace dmglAPI.Tests
             Assert.Equal("工单已终止完成", (string)(await Yw("gdslState", new { gdid, type = "zz", yy = "客户撤回" }, admin))["msg"]);
             Assert.Equal("当前工单是终止状态", (string)(await Yw("gdslState", new { gdid, type = "cancel", yy = "x" }, admin))["msg"]);
             Assert.Equal("工单已是终止状态", (string)(await Yw("gdSave", new { gdid, gdlx = "运维", gdtitle = "t", gdlr = "l", tjyhid = (string)yhz["yhid"], tjdwid, gdsl_sljg = "终止" }, admin))["msg"]);
+            Assert.Equal("工单已是终止状态", (string)(await Yw("gdSave", new { gdid, gdlx = "运维", gdtitle = "t", gdlr = "l", tjyhid = (string)yhz["yhid"], tjdwid }, admin))["msg"]);
             Assert.Equal("工单重置完成", (string)(await Yw("gdslState", new { gdid, type = "reset" }, admin))["msg"]);
             Assert.Equal("工单已取消完成", (string)(await Yw("gdslState", new { gdid, type = "cancel", yy = "重复" }, admin))["msg"]);
             await app.Ok("/api/ywAction/gdslState", new { gdid, type = "reset" }, admin);
