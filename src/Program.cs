@@ -37,9 +37,10 @@ if (DbHelper.GetSingle("select DB_ID('" + ConfigSetting._US + "')") == null)
     }
 }
 
-// 上传文件按代码拼出的地址访问
-app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(dataRoot) });
-app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(dataRoot), RequestPath = "/htzk/app/dmglAPI" });
+// 上传文件（files目录）按代码拼出的地址访问
+string filesRoot = Directory.CreateDirectory(Path.Combine(dataRoot, "files")).FullName;
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(filesRoot), RequestPath = "/files" });
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(filesRoot), RequestPath = "/htzk/app/dmglAPI/files" });
 
 SignIn.SignInService.Map(app);
 

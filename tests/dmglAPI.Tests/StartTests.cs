@@ -33,6 +33,8 @@ namespace dmglAPI.Tests
             Assert.False(string.IsNullOrEmpty((string)none["msg"]));
             JObject unknown = await app.Post("/api/ywAction/gdSearch", new { }, "no-such-token");
             Assert.Equal("500", (string)unknown["code"]);
+            await app.Ok("/api/dataInit/priDicLoad", new { }, await app.Admin());
+            Assert.Equal(HttpStatusCode.NotFound, (await app.Client.GetAsync("/STORE/DWDM_CODE_000000.json")).StatusCode);
         }
 
         [Fact]
