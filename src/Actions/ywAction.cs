@@ -488,6 +488,7 @@ namespace dmglAction
                         model.tjdwmc = dwxx.dwmc;
                     }
                 }
+                string sljg = model.gdsl_sljg;
                 model.gdsl_sljg = ObjBody["gdsl_sljg"] == null ? string.Empty : Convert.ToString(ObjBody["gdsl_sljg"]);
                 model.gdsl_sljgsm = ObjBody["gdsl_sljgsm"] == null ? string.Empty : Convert.ToString(ObjBody["gdsl_sljgsm"]);
                 model.last_modified = DateTime.Now;
@@ -520,9 +521,9 @@ namespace dmglAction
                 {
                     _p.msg = "无权提交改类型的工单";
                 }
-                else if (!add && !string.IsNullOrEmpty(model.gdsl_sljg))
+                else if (!add && !string.IsNullOrEmpty(sljg))
                 {
-                    _p.msg = "工单已是" + model.gdsl_sljg + "状态";
+                    _p.msg = "工单已是" + sljg + "状态";
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
@@ -916,7 +917,7 @@ namespace dmglAction
                         break;
                     case "区县":
                         model.xzjb = 4;
-                        model.bjdm = model.dqid.Length < 5 ? model.bjdm : "0" + model.dqid.Substring(4, 2);
+                        model.bjdm = model.dqid.Length < 6 ? model.bjdm : "0" + model.dqid.Substring(4, 2);
                         break;
                     case "乡镇/街道":
                         model.xzjb = 5;
@@ -1849,7 +1850,7 @@ namespace dmglAction
                     }
                     else
                     {
-                        model.cdid = cdid_f == "-1" ? (model.yyid + "01") : (cdid_f + "01");
+                        model.cdid = cdid_f == "-1" ? (yyid + "01") : (cdid_f + "01");
                     }
                     model.yhid = "000000";
                     model.dwid = "000000";
@@ -2819,7 +2820,7 @@ namespace dmglAction
                 model.ty = ObjBody["ty"] != null && Convert.ToBoolean(ObjBody["ty"]);
                 model.bz = ObjBody["bz"] == null ? string.Empty : Convert.ToString(ObjBody["bz"]);
                 model.sm = ObjBody["sm"] == null ? string.Empty : Convert.ToString(ObjBody["sm"]);
-                model.cjrq = DateTime.Now;
+                model.cjrq = add ? DateTime.Now : model.cjrq;
                 model.last_modified = DateTime.Now;
                 if (add)
                 {
@@ -3010,8 +3011,9 @@ namespace dmglAction
             {
                 JObject ObjBody = JObject.Parse(_p.bodyinfo);
                 string userid = ObjBody["userid"].ToString();
-                string username = ObjBody["username"].ToString();
+                string username = Czy.xm;
                 string sjid = ObjBody["sjid"].ToString();
+                AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "sj_yw_yybbgl", "browse");
                 sj_yw_yybbgl model = bSjywyybbgl.GetModel("000000", sjid);
                 if (model != null)
                 {
@@ -3072,7 +3074,8 @@ namespace dmglAction
             {
                 fileNameEx = Path.GetExtension(file.FileName);
             }
-            if (fileNameEx == ".png" || fileNameEx == ".jpg" || fileNameEx == ".jgeg" || fileNameEx == ".gif" || fileNameEx == ".txt" || fileNameEx == ".pdf" || fileNameEx == ".docx" || fileNameEx == ".xlsx" || fileNameEx == ".mp4" || fileNameEx == ".mp3" || fileNameEx == ".wav" || fileNameEx == ".wma" || fileNameEx == ".amr" || fileNameEx == ".zip" || fileNameEx == ".rar")
+            if ((fileNameEx == ".png" || fileNameEx == ".jpg" || fileNameEx == ".jpeg" || fileNameEx == ".gif" || fileNameEx == ".txt" || fileNameEx == ".pdf" || fileNameEx == ".docx" || fileNameEx == ".xlsx" || fileNameEx == ".mp4" || fileNameEx == ".mp3" || fileNameEx == ".wav" || fileNameEx == ".wma" || fileNameEx == ".amr" || fileNameEx == ".zip" || fileNameEx == ".rar")
+                && Path.GetFullPath(Path.Combine(root, FolderName, key + fileNameEx)).StartsWith(Path.GetFullPath("files") + Path.DirectorySeparatorChar))
             {
                 //获取域名前缀
                 _url = root + "/" + FolderName + "/";
@@ -3081,13 +3084,13 @@ namespace dmglAction
                     Directory.CreateDirectory(Path.Combine(root, FolderName));                   
                 }
                 //生成文件名
-                string fileName = key + Path.GetExtension(file.FileName);
+                string fileName = key + fileNameEx;
                 //你上传文件的物理路径
                 string filePath = Path.Combine(Path.Combine(root, FolderName), fileName);
                 using (var stream = System.IO.File.Create(filePath))
                 {
                     await file.CopyToAsync(stream);
-                    decimal sizenumber = file.Length >= (1024 * 1024) ? (file.Length / (1024 * 1024)) : (file.Length >= 1024 ? file.Length / 1024 : file.Length);
+                    decimal sizenumber = file.Length >= (1024 * 1024) ? (file.Length / (1024m * 1024)) : (file.Length >= 1024 ? file.Length / 1024m : file.Length);
                     string sizeunit = file.Length >= (1024 * 1024) ? "Mb" : (file.Length >= 1024 ? "Kb" : "B");
                     size = sizenumber.ToString("0.00") + sizeunit;
                     _url = _url + fileName;
@@ -3591,7 +3594,7 @@ namespace dmglAction
                             infomodel.xh = Convert.ToInt32(indexTxt);
                         }
                         infomodel.infotype = ObjBody["infotype"] == null ? infomodel.infotype : Convert.ToString(ObjBody["infotype"]);
-                        infomodel.pinfo = ObjBody["pinfo"] == null ? infomodel.info : Convert.ToString(ObjBody["pinfo"]);
+                        infomodel.pinfo = ObjBody["pinfo"] == null ? infomodel.pinfo : Convert.ToString(ObjBody["pinfo"]);
                         infomodel.info = ObjBody["info"] == null ? infomodel.info : Convert.ToString(ObjBody["info"]);
                         infomodel.bz = ObjBody["bz"] == null ? infomodel.bz : Convert.ToString(ObjBody["bz"]);
                         infomodel.last_modified = DateTime.Now;
@@ -3713,8 +3716,10 @@ namespace dmglAction
                     string zsid = Request.Form["zsid"];
                     string sjid = Request.Form["sjid"];
                     string type = Request.Form["type"];
-                    string yhid = Request.Form["yhid"];
-                    string dwid = Request.Form["dwid"];
+                    _p = AuthHelper.AuthCheck.loginAuthorCheck(Request);
+                    AuthHelper.CheckOperator.AppCheckOperator(bDmqxglczy.LoadCzy(_p.author.yhid, _p.author.userid).czyid, "dm_zsk", "edit");
+                    string yhid = _p.author.yhid;
+                    string dwid = _p.author.dwid;
                     string folder = "ZSK";
                     string xh = Request.Form["xh"];
                     dm_zsk model = bDmzsk.GetModel(yhid, zsid);
