@@ -24,7 +24,7 @@ namespace OtherHelper
             if (base64.StartsWith("data:", StringComparison.OrdinalIgnoreCase) && comma > 0)
             {
                 string mime = base64.Substring(5, comma - 5).Split(';')[0];
-                ext = mime.StartsWith("image/", StringComparison.OrdinalIgnoreCase) ? mime.Substring(6).ToLowerInvariant() : null;
+                ext = new[] { "image/png", "image/jpeg", "image/jpg", "image/gif", "image/bmp", "image/webp" }.Contains(mime.ToLowerInvariant()) ? mime.Substring(6).ToLowerInvariant() : null;
                 base64 = base64.Substring(comma + 1);
             }
             byte[] bytes = Convert.FromBase64String(base64.Trim());
