@@ -172,6 +172,10 @@ namespace dmglAction
                     {
                         _p.msg = "非本企业或上级管理企业不能操作";
                     }
+                    else if (bmobj.bmid_f == bmobj.bmid || arrbmlist(bmobj.yhid, bmobj.dwid, bmobj.bmid).SelectTokens("$..bmid").Any(t => t.ToString() == bmobj.bmid_f))
+                    {
+                        _p.msg = "上级部门不能是本部门或下级部门";
+                    }
                     if (string.IsNullOrEmpty(_p.msg))
                     {
                         if (isadd)

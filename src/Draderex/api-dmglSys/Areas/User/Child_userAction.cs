@@ -38,7 +38,11 @@ namespace dmglAction
                             dm_dwdm cModel = bDmdwdm.GetModel(Czy.yhid, cid);
                             if (pModel != null && cModel != null)
                             {
-                                if (pModel.syzt && cModel.syzt)
+                                if (pModel.dwid == cModel.dwid || arrcomdwList(cModel.dwid, cModel.yhid, string.Empty).Any(d => d["value"].ToString() == pModel.dwid))
+                                {
+                                    _p.msg = "上级企业不能是本企业或下级企业";
+                                }
+                                else if (pModel.syzt && cModel.syzt)
                                 {
                                     cModel.dwid_f = pModel.dwid;
                                     cModel.last_modified = DateTime.Now;
@@ -67,7 +71,11 @@ namespace dmglAction
                                     dm_dw_bmdm cbModel = bDmdwbmdm.GetModel(Czy.yhid, cid, dwModel.dwid);
                                     if(pbModel!=null && cbModel!=null)
                                     {
-                                        if(pbModel.ty==0 && cbModel.ty==0)
+                                        if (pbModel.bmid == cbModel.bmid || arrbmlist(cbModel.yhid, cbModel.dwid, cbModel.bmid).SelectTokens("$..bmid").Any(t => t.ToString() == pbModel.bmid))
+                                        {
+                                            _p.msg = "上级部门不能是本部门或下级部门";
+                                        }
+                                        else if(pbModel.ty==0 && cbModel.ty==0)
                                         {
                                             cbModel.bmid_f = pbModel.bmid;
                                             cbModel.last_modified = DateTime.Now;

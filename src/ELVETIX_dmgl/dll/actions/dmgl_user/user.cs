@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using CoreModels;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using CoreDLL;
 using System.Text;
 using SMHelper;
@@ -527,6 +528,10 @@ namespace dmglAction
                             if (dwM.dwjb > M.dwjb)
                             {
                                 _p.msg = "当前企业的级别不能高于管理企业的级别";
+                            }
+                            else if (dwM.dwid == M.dwid || arrcomdwList(M.dwid, M.yhid, string.Empty).Any(d => d["value"].ToString() == dwM.dwid))
+                            {
+                                _p.msg = "上级管理企业不能是本企业或下级企业";
                             }
                         }
                     }
