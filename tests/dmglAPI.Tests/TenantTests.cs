@@ -78,7 +78,14 @@ namespace dmglAPI.Tests
             Assert.Equal("企业已停用,不能删除", await Msg("dwinfoState", new { dwid = cid, type = "delete" }, t));
             await Ok("dwinfoState", new { dwid = cid, type = "ty" }, t);
             string c2 = (string)(await Ok("dwinfoSave", new { dwmc = "西校区", dwlb = "分公司", zzjhdm = "91350102MA0000002P", dqid = "350102", dwjb = 1 }, t))["dwid"];
+            await Ok("bmState", new { dwid = cid, type = "copy", ndwid = c2 }, t);
+            string ry = (string)(await Ok("bmrySave", new { dwid = c2, xm = "孙八", lxdh = "13700000008", dzyx = "s8@x.cn", bmid = "1", zw = "干事", rzsj = "2024-01-01" }, t))["ryid"];
             JToken moved = await Ok("zzjgSave", new { type = "dw", pid = cid, cid = c2 }, t);
+            Assert.Equal("无效的人员信息", await Msg("bmryState", new { ryid = ry, type = "ty" }, t));
+            Assert.Equal("无效的企业信息", await Msg("bmState", new { dwid = cid, type = "copy", ndwid = "x" }, t));
+            Assert.Equal("非本企业或上级管理企业不能操作", await Msg("bmState", new { dwid = cid, type = "copy", ndwid = c2 }, t));
+            Assert.Equal("上级管理企业不能是本企业或下级企业", await Msg("dwinfoSave", new { dwid = cid, dwid_f = c2, dwmc = "东校区二部", dwxz = "学校", dwjb = 1, dwlb = "分公司", zzjhdm = "91350102MA0000001L", dqid = "350102" }, t));
+            Assert.Equal("上级企业不能是本企业或下级企业", await Msg("zzjgSave", new { type = "dw", pid = c2, cid }, t));
             Assert.Equal(c2, (string)Find(moved, "key", cid)["children"][0]["key"]);
             Assert.Equal(c2, (string)Find(await Ok("zzjgList", new { type = "dw", dwid = cid }, t), "key", cid)["children"][0]["key"]);
             await Ok("dwinfoState", new { dwid = cid, type = "delete" }, t);
@@ -122,6 +129,7 @@ namespace dmglAPI.Tests
 
             Assert.True((bool)(await Ok("bmryState", new { ryid = r2, type = "ty", ty_sm = "离职" }, t))["ty"]);
             Assert.Equal("钱七[停用]", (string)Find(await Ok("bmrylist", new { }, t), "key", r2)["title"]);
+            await Ok("bmrySave", new { ryid = r2, xm = "钱七", lxdh = "13700000002", dzyx = "q7@x.cn", bmid = bmid + "'", zw = "干事", rzsj = "2024-01-01" }, t);
             Assert.True((bool)(await Ok("bmryState", new { ryid = r2, type = "top" }, t))["bmgl"]);
             Assert.Equal("当前人员已是部门最高级管理人员", await Msg("bmryState", new { ryid = r2, type = "top" }, t));
             await Ok("bmryState", new { ryid = r2, type = "delete" }, t);

@@ -232,6 +232,11 @@ namespace dmglAction
                         switch (_type)
                         {
                             case "delete":
+                                if (bmobj == null)
+                                {
+                                    _p.msg = "无效的部门信息";
+                                    break;
+                                }
                                 bmobj.zt = 1;
                                 bmobj.last_modified = DateTime.Now;
                                 bDmdwbmdm.Update(bmobj);
@@ -239,6 +244,11 @@ namespace dmglAction
                                 _p.msg = "部门删除完成";
                                 break;
                             case "ty":
+                                if (bmobj == null)
+                                {
+                                    _p.msg = "无效的部门信息";
+                                    break;
+                                }
                                 bmobj.ty = bmobj.ty == 0 ? Convert.ToByte(1) : Convert.ToByte(0);
                                 bmobj.last_modified = DateTime.Now;
                                 bDmdwbmdm.Update(bmobj);
@@ -262,6 +272,11 @@ namespace dmglAction
                             case "copy":
                                 string ndwid = jodata["ndwid"] == null ? string.Empty : jodata["ndwid"].ToString();
                                 dm_dwdm dwdm = bDmdwdm.GetModel(Czy.yhid, ndwid);
+                                if (dwdm == null || dwdm.dwid != Czy.dwid && dwdm.dwid_f != Czy.dwid)
+                                {
+                                    _p.msg = dwdm == null ? "无效的企业信息" : "非本企业或上级管理企业不能操作";
+                                    break;
+                                }
                                 DbHelper.ExecuteSql("insert into " + ConfigSetting._US + ".dbo.dm_dw_bmdm select '" + dwobj.yhid + "' as yhid,bmid,bmid_f,bmmc,bmxx,ty,bz,'" + dwdm.dwid + "' as dwid,0 as zt,GETDATE() as cjrq,'" + Czy.xm + "' as cjr,'" + Czy.ryid + "' as cjrid,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where dwid='" + dwobj.dwid + "' and yhid='" + dwobj.yhid + "' and zt=0 and ty=0 and bmid not in (select bmid from " + ConfigSetting._US + ".dbo.dm_dw_bmdm where yhid='" + dwdm.yhid + "' and dwid='" + dwdm.dwid + "')");
                                 _p.code = StatusCode._ok;
                                 _p.msg = "数据复制完毕";
@@ -450,7 +465,7 @@ namespace dmglAction
                     {
                         _p.msg = "已停用的企业不能维护";
                     }
-                    else if (ryobj.dwid != Czy.dwid && dwobj.dwid_f != Czy.dwid)
+                    else if (ryobj.dwid != dwobj.dwid || ryobj.dwid != Czy.dwid && dwobj.dwid_f != Czy.dwid)
                     {
                         _p.msg = "非本单位管理员或上级管理员不能维护";
                     }
@@ -509,7 +524,7 @@ namespace dmglAction
                     else
                     {
                         dm_dw_rydm ryobj = bDmdwrydm.GetModel(dwobj.yhid, ryid);
-                        if (ryobj != null)
+                        if (ryobj != null && ryobj.dwid == dwobj.dwid)
                         {
                             ArrayList arrsql = new ArrayList();
                             switch (_type)
@@ -537,7 +552,7 @@ namespace dmglAction
                                     }
                                     else
                                     {
-                                        arrsql.Add("update " + ConfigSetting._US + ".dbo.dm_dw_rydm set bmgl=0 where yhid='" + ryobj.yhid + "' and dwid='" + ryobj.dwid + "' and bmid='" + ryobj.bmid + "'");
+                                        arrsql.Add(new object[] { "update " + ConfigSetting._US + ".dbo.dm_dw_rydm set bmgl=0 where yhid=@p0 and dwid=@p1 and bmid=@p2", ryobj.yhid, ryobj.dwid, ryobj.bmid });
                                         ryobj.bmgl = true;
                                         ryobj.last_modified = DateTime.Now;
                                         arrsql.Add(bDmdwrydm.UpdateSql(ryobj));
@@ -583,11 +598,21 @@ namespace dmglAction
                 switch (_type)
                 {
                     case "dw":
+                        if (dwobj == null)
+                        {
+                            _p.msg = "未找到有效的企业信息";
+                            break;
+                        }
                         _p.result = arrDwList(dwobj.dwid_f);
                         _p.code = StatusCode._ok;
                         _p.msg = "企业组织结构关系读取完成";
                         break;
                     case "bm":
+                        if (dwobj == null)
+                        {
+                            _p.msg = "未找到有效的企业信息";
+                            break;
+                        }
                         _p.result = arrbmlist(dwobj.yhid, dwobj.dwid, "-1");
                         _p.code = StatusCode._ok;
                         _p.msg = "部门组织结构关系读取完成";
