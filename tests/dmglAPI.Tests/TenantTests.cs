@@ -223,6 +223,15 @@ namespace dmglAPI.Tests
             Assert.Equal("请分配对应的角色", await Msg("czySave", new { dwid, ryid, mm = "123456", czyjbmc = "3.x" }, t));
             string phone = (string)(await Ok("yhzInfo", new { }, t))["fzr_dh"];
             Assert.Equal(phone + ",该登录号码已被占用", await Msg("czySave", new { dwid, ryid, dm = phone, mm = "123456", czyjbmc = "3.x", jslist = new[] { jsid } }, t));
+            object Qx(string id, params string[] cz) => new { jsid = id, qxlist = new[] { new { dxlbdm = "dm_qxgl_js", children = cz.Select(c => new { czdm = c, @checked = true }) } } };
+            await Ok("jsqxSave", Qx(jsid, "browse"), t);
+            await Ok("czySave", new { dwid, ryid, mm = "123456", czyjbmc = "3.x", jslist = new[] { jsid } }, t);
+            string op = await app.Login("13500000010", "123456");
+            Assert.Equal("当前操作员无【dm_qxgl_js.edit】操作权限", await Msg("jsSave", new { jsmc = "乙", jsjbmc = "3.乙" }, op));
+            await Ok("jsqxSave", Qx(jsid, "browse", "edit"), t);
+            string high = (string)(await Ok("jsSave", new { jsmc = "副校长", jsjbmc = "1.副校长" }, t))["jsid"];
+            Assert.Equal("不能维护高于本级的角色", await Msg("jsSave", new { jsid = high, jsmc = "副校长", jsjbmc = "3.副校长" }, op));
+            Assert.Equal("级别不够,不能进行操作", await Msg("jsqxSave", Qx(high, "browse"), op));
         }
 
         [Fact]

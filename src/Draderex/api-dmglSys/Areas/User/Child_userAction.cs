@@ -272,7 +272,7 @@ namespace dmglAction
                 jsyyids += "'" + o["yyid"].ToString() + "',";
             }
             px.Add("yylist", alldtarr);
-            JArray qxarr = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in (" + jsyyids.TrimEnd(',') + ") order by yyid,dxlbid asc");
+            JArray qxarr = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in (" + (string.IsNullOrEmpty(jsyyids) ? "''" : jsyyids.TrimEnd(',')) + ") order by yyid,dxlbid asc");
             foreach(JObject o in qxarr)
             {
                 JArray qxarr_cz = DbHelper.QueryArr("select '" + o["dxlbdm"]?.ToString() + "' as dxlbdm,czdx.dxdm as czdm,czdx.dxmc as czmc,case when qx.czdm is null then CONVERT(bit,0) else CONVERT(bit,1) end as checked " +
@@ -293,7 +293,7 @@ namespace dmglAction
         {
             try
             {
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "edit");
                 JObject info = JObject.Parse(_p.bodyinfo);
                 string jsid = info["jsid"] == null ? string.Empty : info["jsid"].ToString();
                 dm_qxgl_js jsModel = bDmqxgljs.GetModel(jsid, Czy.yhid);
@@ -312,6 +312,7 @@ namespace dmglAction
                     jsModel.last_modified = DateTime.Now;
                     addNew = true;
                 }
+                byte jsjbOld = jsModel.jsjb;//变更前的角色级别
                 jsModel.jsmc = info["jsmc"] == null ? string.Empty : Convert.ToString(info["jsmc"]);
                 jsModel.jsdm = Tools.GetChineseSpell(jsModel.jsmc,false);
                 jsModel.jsjbmc =info["jsjbmc"] == null ? string.Empty : Convert.ToString(info["jsjbmc"]);
@@ -334,7 +335,7 @@ namespace dmglAction
                 {
                     _p.msg = "角色级别名称不能为空";
                 }
-                else if (jsModel.jsjb < Czy.czyjb && !Czy.cjgly)
+                else if ((jsModel.jsjb < Czy.czyjb || !addNew && jsjbOld < Czy.czyjb) && !Czy.cjgly)
                 {
                     _p.msg = "不能维护高于本级的角色";
                 }
@@ -379,7 +380,7 @@ namespace dmglAction
         {
             try
             {
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "edit");
                 JObject info = JObject.Parse(_p.bodyinfo);
                 string jsid = info["jsid"] == null ? string.Empty : info["jsid"].ToString();
                 string type = info["type"] == null ? string.Empty : info["type"].ToString();
@@ -463,6 +464,10 @@ namespace dmglAction
                     if (jsModel.ty == true)
                     {
                         _p.msg = "角色已停用,请先启用";
+                    }
+                    else if (jsModel.jsjb < Czy.czyjb)
+                    {
+                        _p.msg = "级别不够,不能进行操作";
                     }
                     else if (jsModel.gd == true && !Czy.cjgly && jsModel.cjrid != Czy.ryid)
                     {
