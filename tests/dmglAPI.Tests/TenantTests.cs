@@ -176,6 +176,7 @@ namespace dmglAPI.Tests
             Assert.True((bool)Find(czy["jslist"], "jsid", jsid)["checked"]);
             Assert.Equal(czyid, (string)Find(await Ok("czyList", new { dwid }, t), "key", ryid)["czyid"]);
             Assert.Equal(2, (int)(await Ok("czyInfoLoad", new { czyid, ryid }, t))["czyjb"]);
+            await Ok("czySave", new { dwid, ryid, czyid, czyjbmc = "2.干事", jslist = new[] { jsid } }, t);
 
             string op = await app.Login("13600000009", "Pass1234");
             Assert.NotNull(op);

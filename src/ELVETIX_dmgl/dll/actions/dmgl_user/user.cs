@@ -222,7 +222,7 @@ namespace dmglAction
                         if (dt.Rows.Count > 0)
                         {
                             dm = string.IsNullOrEmpty(dt.Rows[0]["userphone"].ToString()) ? dt.Rows[0]["useremail"].ToString() : dt.Rows[0]["userphone"].ToString();
-                            mm = string.IsNullOrEmpty(dt.Rows[0]["userpassword"].ToString()) ? SMCore.Encrypt(SMCore._t2, "Abcd1234") : dt.Rows[0]["userpassword"].ToString(); ;
+                            mm = string.IsNullOrEmpty(dt.Rows[0]["userpassword"].ToString()) ? SMCore.Encrypt(SMCore._t2, ConfigSetting.Settings["Operator:DefaultPassword"]) : dt.Rows[0]["userpassword"].ToString(); ;
                         }
                         dm_qxgl_czy dczy = new dm_qxgl_czy();
                         dczy.yhid = yi.yhid;
@@ -266,7 +266,7 @@ namespace dmglAction
                         {
                             yyInStr += "'" + dr["yyid"].ToString() + "',";
                         }
-                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select '" + yi.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyInStr.TrimEnd(',') + ") and zt=0");
+                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select '" + yi.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + (string.IsNullOrEmpty(yyInStr) ? "''" : yyInStr.TrimEnd(',')) + ") and zt=0");
                         #endregion
                         #region 数据字典
                         als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_lb select '" + yi.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");

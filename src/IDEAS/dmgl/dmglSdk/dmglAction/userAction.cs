@@ -169,11 +169,11 @@ namespace dmglAction
                                 {
                                     _p.msg = "登录代码长度不能小于6位";
                                 }
-                                else if (string.IsNullOrEmpty(_mm))
+                                else if (_new && string.IsNullOrEmpty(_mm))
                                 {
                                     _p.msg = "密码不能为空";
                                 }
-                                else if (_mm.Length < 6 || _mm.Length > 10)
+                                else if (!string.IsNullOrEmpty(_mm) && (_mm.Length < 6 || _mm.Length > 10))
                                 {
                                     _p.msg = "密码长度只能在6-10位之间";
                                 }
@@ -332,7 +332,7 @@ namespace dmglAction
                                     {
                                         _p.msg = "密码长度只能在6-10位之间";
                                     }
-                                    else if (czy.mm == _mm)
+                                    else if (czy.mm == SMHelper.SMCore.Encrypt(SMHelper.SMCore._t2, _mm))
                                     {
                                         _p.msg = "新旧密码不能相同";
                                     }
