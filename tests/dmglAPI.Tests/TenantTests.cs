@@ -78,7 +78,14 @@ namespace dmglAPI.Tests
             Assert.Equal("企业已停用,不能删除", await Msg("dwinfoState", new { dwid = cid, type = "delete" }, t));
             await Ok("dwinfoState", new { dwid = cid, type = "ty" }, t);
             string c2 = (string)(await Ok("dwinfoSave", new { dwmc = "西校区", dwlb = "分公司", zzjhdm = "91350102MA0000002P", dqid = "350102", dwjb = 1 }, t))["dwid"];
+            await Ok("bmState", new { dwid = cid, type = "copy", ndwid = c2 }, t);
+            string ry = (string)(await Ok("bmrySave", new { dwid = c2, xm = "孙八", lxdh = "13700000008", dzyx = "s8@x.cn", bmid = "1", zw = "干事", rzsj = "2024-01-01" }, t))["ryid"];
             JToken moved = await Ok("zzjgSave", new { type = "dw", pid = cid, cid = c2 }, t);
+            Assert.Equal("无效的人员信息", await Msg("bmryState", new { ryid = ry, type = "ty" }, t));
+            Assert.Equal("无效的企业信息", await Msg("bmState", new { dwid = cid, type = "copy", ndwid = "x" }, t));
+            Assert.Equal("非本企业或上级管理企业不能操作", await Msg("bmState", new { dwid = cid, type = "copy", ndwid = c2 }, t));
+            Assert.Equal("上级管理企业不能是本企业或下级企业", await Msg("dwinfoSave", new { dwid = cid, dwid_f = c2, dwmc = "东校区二部", dwxz = "学校", dwjb = 1, dwlb = "分公司", zzjhdm = "91350102MA0000001L", dqid = "350102" }, t));
+            Assert.Equal("上级企业不能是本企业或下级企业", await Msg("zzjgSave", new { type = "dw", pid = c2, cid }, t));
             Assert.Equal(c2, (string)Find(moved, "key", cid)["children"][0]["key"]);
             Assert.Equal(c2, (string)Find(await Ok("zzjgList", new { type = "dw", dwid = cid }, t), "key", cid)["children"][0]["key"]);
             await Ok("dwinfoState", new { dwid = cid, type = "delete" }, t);
@@ -122,6 +129,7 @@ namespace dmglAPI.Tests
 
             Assert.True((bool)(await Ok("bmryState", new { ryid = r2, type = "ty", ty_sm = "离职" }, t))["ty"]);
             Assert.Equal("钱七[停用]", (string)Find(await Ok("bmrylist", new { }, t), "key", r2)["title"]);
+            await Ok("bmrySave", new { ryid = r2, xm = "钱七", lxdh = "13700000002", dzyx = "q7@x.cn", bmid = bmid + "'", zw = "干事", rzsj = "2024-01-01" }, t);
             Assert.True((bool)(await Ok("bmryState", new { ryid = r2, type = "top" }, t))["bmgl"]);
             Assert.Equal("当前人员已是部门最高级管理人员", await Msg("bmryState", new { ryid = r2, type = "top" }, t));
             await Ok("bmryState", new { ryid = r2, type = "delete" }, t);
@@ -168,6 +176,7 @@ namespace dmglAPI.Tests
             Assert.True((bool)Find(czy["jslist"], "jsid", jsid)["checked"]);
             Assert.Equal(czyid, (string)Find(await Ok("czyList", new { dwid }, t), "key", ryid)["czyid"]);
             Assert.Equal(2, (int)(await Ok("czyInfoLoad", new { czyid, ryid }, t))["czyjb"]);
+            await Ok("czySave", new { dwid, ryid, czyid, czyjbmc = "2.干事", jslist = new[] { jsid } }, t);
 
             string op = await app.Login("13600000009", "Pass1234");
             Assert.NotNull(op);
@@ -215,6 +224,15 @@ namespace dmglAPI.Tests
             Assert.Equal("请分配对应的角色", await Msg("czySave", new { dwid, ryid, mm = "123456", czyjbmc = "3.x" }, t));
             string phone = (string)(await Ok("yhzInfo", new { }, t))["fzr_dh"];
             Assert.Equal(phone + ",该登录号码已被占用", await Msg("czySave", new { dwid, ryid, dm = phone, mm = "123456", czyjbmc = "3.x", jslist = new[] { jsid } }, t));
+            object Qx(string id, params string[] cz) => new { jsid = id, qxlist = new[] { new { dxlbdm = "dm_qxgl_js", children = cz.Select(c => new { czdm = c, @checked = true }) } } };
+            await Ok("jsqxSave", Qx(jsid, "browse"), t);
+            await Ok("czySave", new { dwid, ryid, mm = "123456", czyjbmc = "3.x", jslist = new[] { jsid } }, t);
+            string op = await app.Login("13500000010", "123456");
+            Assert.Equal("当前操作员无【dm_qxgl_js.edit】操作权限", await Msg("jsSave", new { jsmc = "乙", jsjbmc = "3.乙" }, op));
+            await Ok("jsqxSave", Qx(jsid, "browse", "edit"), t);
+            string high = (string)(await Ok("jsSave", new { jsmc = "副校长", jsjbmc = "1.副校长" }, t))["jsid"];
+            Assert.Equal("不能维护高于本级的角色", await Msg("jsSave", new { jsid = high, jsmc = "副校长", jsjbmc = "3.副校长" }, op));
+            Assert.Equal("级别不够,不能进行操作", await Msg("jsqxSave", Qx(high, "browse"), op));
         }
 
         [Fact]

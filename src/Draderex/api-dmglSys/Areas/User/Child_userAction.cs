@@ -38,7 +38,11 @@ namespace dmglAction
                             dm_dwdm cModel = bDmdwdm.GetModel(Czy.yhid, cid);
                             if (pModel != null && cModel != null)
                             {
-                                if (pModel.syzt && cModel.syzt)
+                                if (pModel.dwid == cModel.dwid || arrcomdwList(cModel.dwid, cModel.yhid, string.Empty).Any(d => d["value"].ToString() == pModel.dwid))
+                                {
+                                    _p.msg = "上级企业不能是本企业或下级企业";
+                                }
+                                else if (pModel.syzt && cModel.syzt)
                                 {
                                     cModel.dwid_f = pModel.dwid;
                                     cModel.last_modified = DateTime.Now;
@@ -67,7 +71,11 @@ namespace dmglAction
                                     dm_dw_bmdm cbModel = bDmdwbmdm.GetModel(Czy.yhid, cid, dwModel.dwid);
                                     if(pbModel!=null && cbModel!=null)
                                     {
-                                        if(pbModel.ty==0 && cbModel.ty==0)
+                                        if (pbModel.bmid == cbModel.bmid || arrbmlist(cbModel.yhid, cbModel.dwid, cbModel.bmid).SelectTokens("$..bmid").Any(t => t.ToString() == pbModel.bmid))
+                                        {
+                                            _p.msg = "上级部门不能是本部门或下级部门";
+                                        }
+                                        else if(pbModel.ty==0 && cbModel.ty==0)
                                         {
                                             cbModel.bmid_f = pbModel.bmid;
                                             cbModel.last_modified = DateTime.Now;
@@ -264,7 +272,7 @@ namespace dmglAction
                 jsyyids += "'" + o["yyid"].ToString() + "',";
             }
             px.Add("yylist", alldtarr);
-            JArray qxarr = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in (" + jsyyids.TrimEnd(',') + ") order by yyid,dxlbid asc");
+            JArray qxarr = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.bz_qxgl_dxlb where zt=0 and syzt=1 and yyid in (" + (string.IsNullOrEmpty(jsyyids) ? "''" : jsyyids.TrimEnd(',')) + ") order by yyid,dxlbid asc");
             foreach(JObject o in qxarr)
             {
                 JArray qxarr_cz = DbHelper.QueryArr("select '" + o["dxlbdm"]?.ToString() + "' as dxlbdm,czdx.dxdm as czdm,czdx.dxmc as czmc,case when qx.czdm is null then CONVERT(bit,0) else CONVERT(bit,1) end as checked " +
@@ -285,7 +293,7 @@ namespace dmglAction
         {
             try
             {
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "edit");
                 JObject info = JObject.Parse(_p.bodyinfo);
                 string jsid = info["jsid"] == null ? string.Empty : info["jsid"].ToString();
                 dm_qxgl_js jsModel = bDmqxgljs.GetModel(jsid, Czy.yhid);
@@ -304,6 +312,7 @@ namespace dmglAction
                     jsModel.last_modified = DateTime.Now;
                     addNew = true;
                 }
+                byte jsjbOld = jsModel.jsjb;//变更前的角色级别
                 jsModel.jsmc = info["jsmc"] == null ? string.Empty : Convert.ToString(info["jsmc"]);
                 jsModel.jsdm = Tools.GetChineseSpell(jsModel.jsmc,false);
                 jsModel.jsjbmc =info["jsjbmc"] == null ? string.Empty : Convert.ToString(info["jsjbmc"]);
@@ -326,7 +335,7 @@ namespace dmglAction
                 {
                     _p.msg = "角色级别名称不能为空";
                 }
-                else if (jsModel.jsjb < Czy.czyjb && !Czy.cjgly)
+                else if ((jsModel.jsjb < Czy.czyjb || !addNew && jsjbOld < Czy.czyjb) && !Czy.cjgly)
                 {
                     _p.msg = "不能维护高于本级的角色";
                 }
@@ -371,7 +380,7 @@ namespace dmglAction
         {
             try
             {
-                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
+                CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "edit");
                 JObject info = JObject.Parse(_p.bodyinfo);
                 string jsid = info["jsid"] == null ? string.Empty : info["jsid"].ToString();
                 string type = info["type"] == null ? string.Empty : info["type"].ToString();
@@ -455,6 +464,10 @@ namespace dmglAction
                     if (jsModel.ty == true)
                     {
                         _p.msg = "角色已停用,请先启用";
+                    }
+                    else if (jsModel.jsjb < Czy.czyjb)
+                    {
+                        _p.msg = "级别不够,不能进行操作";
                     }
                     else if (jsModel.gd == true && !Czy.cjgly && jsModel.cjrid != Czy.ryid)
                     {

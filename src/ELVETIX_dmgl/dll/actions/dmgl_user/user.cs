@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using CoreModels;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using CoreDLL;
 using System.Text;
 using SMHelper;
@@ -221,7 +222,7 @@ namespace dmglAction
                         if (dt.Rows.Count > 0)
                         {
                             dm = string.IsNullOrEmpty(dt.Rows[0]["userphone"].ToString()) ? dt.Rows[0]["useremail"].ToString() : dt.Rows[0]["userphone"].ToString();
-                            mm = string.IsNullOrEmpty(dt.Rows[0]["userpassword"].ToString()) ? SMCore.Encrypt(SMCore._t2, "Abcd1234") : dt.Rows[0]["userpassword"].ToString(); ;
+                            mm = string.IsNullOrEmpty(dt.Rows[0]["userpassword"].ToString()) ? SMCore.Encrypt(SMCore._t2, ConfigSetting.Settings["Operator:DefaultPassword"]) : dt.Rows[0]["userpassword"].ToString(); ;
                         }
                         dm_qxgl_czy dczy = new dm_qxgl_czy();
                         dczy.yhid = yi.yhid;
@@ -265,7 +266,7 @@ namespace dmglAction
                         {
                             yyInStr += "'" + dr["yyid"].ToString() + "',";
                         }
-                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select '" + yi.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + yyInStr.TrimEnd(',') + ") and zt=0");
+                        als.Add("insert into " + ConfigSetting._US + ".dbo.dm_xtsz select '" + yi.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + ConfigSetting._US + ".dbo.bz_xtsz where yyid in (" + (string.IsNullOrEmpty(yyInStr) ? "''" : yyInStr.TrimEnd(',')) + ") and zt=0");
                         #endregion
                         #region 数据字典
                         als.Add("insert into " + ConfigSetting._US + ".dbo.dm_sjzd_lb select '" + yi.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() as last_modified from " + ConfigSetting._US + ".dbo.bz_sjzd_lb where ptzd=0 and zt=0 and ty=0");
@@ -527,6 +528,10 @@ namespace dmglAction
                             if (dwM.dwjb > M.dwjb)
                             {
                                 _p.msg = "当前企业的级别不能高于管理企业的级别";
+                            }
+                            else if (dwM.dwid == M.dwid || arrcomdwList(M.dwid, M.yhid, string.Empty).Any(d => d["value"].ToString() == dwM.dwid))
+                            {
+                                _p.msg = "上级管理企业不能是本企业或下级企业";
                             }
                         }
                     }
