@@ -434,7 +434,7 @@ namespace dmglAction
                                     yylistid += "'" + obj["yyid"].ToString() + "',";
                                 }
 
-                                DBCore.DbHelper.ExecuteSql("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz select '" + Czy.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_xtsz where yyid in (" + yylistid + "'') and sjid not in (select sjid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz where yhid='" + Czy.yhid + "')");
+                                DBCore.DbHelper.ExecuteSql("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz select '" + Czy.yhid + "' as yhid,sjid,yyid,yycx,dm,mc,ty,xs,gd,lx,dqz,mrz,qzfw,bz,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_xtsz where yyid in (" + (string.IsNullOrEmpty(yylistid) ? "''" : yylistid.TrimEnd(',')) + ") and sjid not in (select sjid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_xtsz where yhid='" + Czy.yhid + "')");
                                 this._p.code = OtherHelper.StatusCode._ok;
                                 this._p.msg = "配置项下载完成";
                                 break;
@@ -551,8 +551,8 @@ namespace dmglAction
                         }
 
                         ArrayList list = new ArrayList();
-                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb select '" + Czy.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid + "'') and zdlbid not in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb where yhid='" + Czy.yhid + "')");
-                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_xm select '" + Czy.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,last_modified from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_xm where zdlbid in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + yylistid + "'')) and zdxmid not in (select zdxmid from " + ConfigSetting._US + ".dbo." + "dm_sjzd_xm where yhid='" + Czy.yhid + "')");
+                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb select '" + Czy.yhid + "' as yhid,zdlbid,yyid,yymc,zdlbid_f,lb,fzlb,dm,mc,sd,ty,yz,bzjb,sm,zt,GETDATE() from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + (string.IsNullOrEmpty(yylistid) ? "''" : yylistid.TrimEnd(',')) + ") and zdlbid not in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_lb where yhid='" + Czy.yhid + "')");
+                        list.Add("insert into " + DBCore.ConfigSetting._US + ".dbo." + "dm_sjzd_xm select '" + Czy.yhid + "' as yhid,zdxmid,zdlbid,zdlb,fzlb,dm,mc,fzdm,sd,ty,bzjb,xh,sm,zt,last_modified from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_xm where zdlbid in (select zdlbid from " + DBCore.ConfigSetting._US + ".dbo." + "bz_sjzd_lb where yyid in (" + (string.IsNullOrEmpty(yylistid) ? "''" : yylistid.TrimEnd(',')) + ")) and zdxmid not in (select zdxmid from " + ConfigSetting._US + ".dbo." + "dm_sjzd_xm where yhid='" + Czy.yhid + "')");
                         DBCore.DbHelper.ExecuteSqlTran(list);
                         this._p.code = OtherHelper.StatusCode._ok;
                         this._p.msg = "字典下载完毕";
