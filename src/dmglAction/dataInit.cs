@@ -77,9 +77,9 @@ namespace dmglAction
         public static string commPubDicInit(Microsoft.AspNetCore.Http.HttpRequest hr)
         {
             JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-            string yhid = jsonInfo["yhid"] == null ? string.Empty : ((object)jsonInfo["yhid"]).ToString();
-            string ryid = jsonInfo["ryid"] == null ? string.Empty : ((object)jsonInfo["ryid"]).ToString();
-            JArray postData = jsonInfo["postData"] == null ? new JArray() : JArray.Parse(((object)jsonInfo["postData"]).ToString());
+            string yhid = jsonInfo["yhid"] == null ? string.Empty : jsonInfo["yhid"].ToString();
+            string ryid = jsonInfo["ryid"] == null ? string.Empty : jsonInfo["ryid"].ToString();
+            JArray postData = jsonInfo["postData"] == null ? new JArray() : JArray.Parse(jsonInfo["postData"].ToString());
             JObject ObjResult = pubDicInit(yhid, ryid, postData);
             defaultParame _p = new defaultParame();
             _p.code = StatusCode._ok;
@@ -95,8 +95,8 @@ namespace dmglAction
         public static string commPriDicInit(Microsoft.AspNetCore.Http.HttpRequest hr)
         {
             JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-            string yhid = jsonInfo["yhid"] == null ? string.Empty : ((object)jsonInfo["yhid"]).ToString();
-            string ryid = jsonInfo["ryid"] == null ? string.Empty : ((object)jsonInfo["ryid"]).ToString();
+            string yhid = jsonInfo["yhid"] == null ? string.Empty : jsonInfo["yhid"].ToString();
+            string ryid = jsonInfo["ryid"] == null ? string.Empty : jsonInfo["ryid"].ToString();
             CoreModels.dm_dw_rydm model = bDmdwrydm.GetModel(yhid, ryid);
             JObject ObjResult = new JObject();
             if (model != null)
@@ -121,8 +121,7 @@ namespace dmglAction
         /// <returns></returns>
         public static JObject pubDicInit(string yhid, string czyid, JArray postData)
         {
-            JObject ObjResult = pubDicInitAction(yhid, postData);
-            return ObjResult;
+            return pubDicInitAction(yhid, postData);
         }
 
         /// <summary>行政区划列表
@@ -134,7 +133,7 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(_p.bodyinfo);
-                string dqid = jsonInfo["dqid"] == null ? "0" : string.IsNullOrEmpty(((object)jsonInfo["dqid"]).ToString()) ? "0" : ((object)jsonInfo["dqid"]).ToString();
+                string dqid = jsonInfo["dqid"] == null ? "0" : string.IsNullOrEmpty(jsonInfo["dqid"].ToString()) ? "0" : jsonInfo["dqid"].ToString();
                 ArrResult = dbll.bBzxzdq.xzdqListLoad(dqid);
                 _p.code = StatusCode._ok;
                 _p.msg = "数据读取完成";
@@ -185,7 +184,6 @@ namespace dmglAction
                 ObjResult = new JArray();
                 //登记单位字典
                 JObject objDic = new JObject();
-                objDic = new JObject();
                 objDic.Add("name", "dwdmList");
                 objDic.Add("list", arrDwdm(yhid));
                 ObjResult.Add(objDic);
@@ -249,7 +247,7 @@ namespace dmglAction
             JArray ArrResult = new JArray();
             foreach (JObject item in arrDic)
             {
-                switch (((object)(item["dic_name"])).ToString())
+                switch (item["dic_name"].ToString())
                 {
                     case "dm_sjzd":
                         {
@@ -556,17 +554,16 @@ namespace dmglAction
                 JObject jsonGS = new JObject();
                 jsonGS.Add("mac", jsonInfo["uuid"]);
                 jsonGS.Add("mbid", jsonInfo["clientid"]);
-                JObject jsonBody = jsonGS;
-                HttpWebResponse response = _httphelper.HttpSend("http://gqaq-platform.example/pjsapi/ajom/apiGetuserlist", "POST", null, jsonBody.ToString());
+                HttpWebResponse response = _httphelper.HttpSend("http://gqaq-platform.example/pjsapi/ajom/apiGetuserlist", "POST", null, jsonGS.ToString());
                 string objresponse = HttpHelper.CoreHepler.GetResponseString(response);
                 JObject gqObjresult = JObject.Parse(objresponse);
-                if (((object)gqObjresult["statusCode"]).ToString() == "200")
+                if (gqObjresult["statusCode"].ToString() == "200")
                 {
                     /*
                      * data:{oShebei:[设备信息],oYhdm:[用户信息],totalCount:用户总数}
                      * */
-                    JObject gqObjdata = JObject.Parse(((object)gqObjresult["data"]).ToString());
-                    JArray gqArrUser = JArray.Parse(((object)gqObjdata["oYhdm"]).ToString());
+                    JObject gqObjdata = JObject.Parse(gqObjresult["data"].ToString());
+                    JArray gqArrUser = JArray.Parse(gqObjdata["oYhdm"].ToString());
 
 
                     _p.result = gqArrUser;
@@ -575,7 +572,7 @@ namespace dmglAction
                 }
                 else
                 {
-                    _p.msg = ((object)gqObjresult["message"]).ToString();
+                    _p.msg = gqObjresult["message"].ToString();
                 }
             }
             catch (Exception ex)
@@ -591,7 +588,6 @@ namespace dmglAction
         /// <returns></returns>
         JObject ObjGQAQLOGIN(string gq_yhid,string gq_mbid,string gq_gh, string gq_lxdh, string guid )
         {
-            JObject ObjResult = new JObject();
             try
             {
                 JObject jsonInfo = new JObject();
@@ -600,35 +596,33 @@ namespace dmglAction
                 jsonInfo.Add("gh", gq_gh);
                 jsonInfo.Add("lxdh", gq_lxdh);
                 jsonInfo.Add("yguid", guid);
-                JObject jsonBody = jsonInfo;
-                HttpWebResponse response = _httphelper.HttpSend("http://gqaq-platform.example/pjsapi/ajom/apiClientlogin", "POST", null, jsonBody.ToString());
+                HttpWebResponse response = _httphelper.HttpSend("http://gqaq-platform.example/pjsapi/ajom/apiClientlogin", "POST", null, jsonInfo.ToString());
                 string objresponse = HttpHelper.CoreHepler.GetResponseString(response);
                 JObject gqObjresult = JObject.Parse(objresponse);
-                if (((object)gqObjresult["statusCode"]).ToString() == "200")
+                if (gqObjresult["statusCode"].ToString() == "200")
                 {
                     /*
                      * data:{oShebei:[设备信息],oYgdm:[员工信息],totalCount:员工总数}
                      * */
-                    JObject gqObjdata = JObject.Parse(((object)gqObjresult["data"]).ToString());
-                    JArray gqArrUser = JArray.Parse(((object)gqObjdata["oYgdm"]).ToString());
-                    JObject objYgdm = JObject.Parse(((object)gqArrUser[0]).ToString());
-                    string po_url = ((object)objYgdm["po"]).ToString();
+                    JObject gqObjdata = JObject.Parse(gqObjresult["data"].ToString());
+                    JArray gqArrUser = JArray.Parse(gqObjdata["oYgdm"].ToString());
+                    JObject objYgdm = JObject.Parse(gqArrUser[0].ToString());
+                    string poBase64 = objYgdm["po"].ToString();
                     //图片存储HTTP
-                    string poUrl = ImageHelper.Base64toHttpUrl(_p._hr,po_url,((object)objYgdm["EmployeeGuid"]).ToString(), "GQAQ");
+                    string poUrl = ImageHelper.Base64toHttpUrl(_p._hr,poBase64,objYgdm["EmployeeGuid"].ToString(), "GQAQ");
                     JObject Obj = new JObject();
                     Obj.Add("yhid", gq_yhid);
-                    Obj.Add("EmployeeGuid", ((object)objYgdm["EmployeeGuid"]).ToString());
-                    Obj.Add("EmployeeSn", ((object)objYgdm["EmployeeSn"]).ToString());
-                    Obj.Add("EmployeeName", ((object)objYgdm["EmployeeName"]).ToString());
-                    Obj.Add("CompanyName", ((object)objYgdm["CompanyName"]).ToString());
-                    Obj.Add("EmployeeMobilePhone", ((object)objYgdm["EmployeeMobilePhone"]).ToString());
+                    Obj.Add("EmployeeGuid", objYgdm["EmployeeGuid"].ToString());
+                    Obj.Add("EmployeeSn", objYgdm["EmployeeSn"].ToString());
+                    Obj.Add("EmployeeName", objYgdm["EmployeeName"].ToString());
+                    Obj.Add("CompanyName", objYgdm["CompanyName"].ToString());
+                    Obj.Add("EmployeeMobilePhone", objYgdm["EmployeeMobilePhone"].ToString());
                     Obj.Add("po", _p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/htzk/app/dmglAPI/" + poUrl);
-                    ObjResult = Obj;
-                    return ObjResult;
+                    return Obj;
                 }
                 else
                 {
-                    throw new Exception(((object)gqObjresult["message"]).ToString());
+                    throw new Exception(gqObjresult["message"].ToString());
                 }
             }
             catch (Exception ex)
@@ -648,16 +642,16 @@ namespace dmglAction
                 JObject jsonInfo = JObject.Parse(_p.bodyinfo);
                 string yh_userid = _p.author.userid;
                 string yh_yhid = _p.author.yhid;
-                string gq_yhid = jsonInfo["gq_yhid"] == null ? string.Empty : ((object)jsonInfo["gq_yhid"]).ToString();
-                string gq_mbid = jsonInfo["gq_mbid"] == null ? string.Empty : ((object)jsonInfo["gq_mbid"]).ToString();
-                string gq_gh = jsonInfo["gq_gh"] == null ? string.Empty : ((object)jsonInfo["gq_gh"]).ToString();
-                string gq_lxdh = jsonInfo["gq_lxdh"] == null ? string.Empty : ((object)jsonInfo["gq_lxdh"]).ToString();
+                string gq_yhid = jsonInfo["gq_yhid"] == null ? string.Empty : jsonInfo["gq_yhid"].ToString();
+                string gq_mbid = jsonInfo["gq_mbid"] == null ? string.Empty : jsonInfo["gq_mbid"].ToString();
+                string gq_gh = jsonInfo["gq_gh"] == null ? string.Empty : jsonInfo["gq_gh"].ToString();
+                string gq_lxdh = jsonInfo["gq_lxdh"] == null ? string.Empty : jsonInfo["gq_lxdh"].ToString();
                 DataTable dwTable = DbHelper.Query("select * from " + ConfigSetting._AU + ".dbo.sj_registerinfo where yhid='" + SafeSql(yh_yhid) + "' and userid='" + SafeSql(yh_userid) + "' and ty=0 and zt=0").Tables[0];
                 dwTable.Dispose();
                 if (dwTable.Rows.Count > 0)
                 {
                     JObject jsonGQAQobjResult = ObjGQAQLOGIN(gq_yhid,gq_mbid, gq_gh,gq_lxdh,"");
-                    string gqGuid = ((object)jsonGQAQobjResult["EmployeeGuid"]).ToString();
+                    string gqGuid = jsonGQAQobjResult["EmployeeGuid"].ToString();
                     DataTable dtTable = DbHelper.Query("select * from " + ConfigSetting._AU + ".dbo.sj_registerinfo_bind where yhid='" + SafeSql(yh_yhid) + "' and userid='" + SafeSql(yh_userid) + "' and bind_userid='" + SafeSql(gqGuid) + "' and userid_dyb='GQAQ' and zt=0").Tables[0];
                     dtTable.Dispose();
                     if (dtTable.Rows.Count == 0)
@@ -718,8 +712,8 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(_p.bodyinfo);
-                string ac = jsonInfo["action"] == null ? string.Empty : ((object)jsonInfo["action"]).ToString();
-                string pd = jsonInfo["postdata"] == null ? string.Empty : ((object)jsonInfo["postdata"]).ToString();
+                string ac = jsonInfo["action"] == null ? string.Empty : jsonInfo["action"].ToString();
+                string pd = jsonInfo["postdata"] == null ? string.Empty : jsonInfo["postdata"].ToString();
                 if (!string.IsNullOrEmpty(ac))
                 {
                     HttpWebResponse response = _httphelper.HttpSend("http://gqaq-platform.example/" + ac, "POST", null, pd);
@@ -754,7 +748,7 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-                string zsid = jsonInfo["zsid"] == null ? string.Empty : ((object)jsonInfo["zsid"]).ToString();
+                string zsid = jsonInfo["zsid"] == null ? string.Empty : jsonInfo["zsid"].ToString();
                 dm_zsk model = bDmzsk.GetModel("000000", zsid);
                 bool bAdd = false;
                 if (model == null)
@@ -766,8 +760,8 @@ namespace dmglAction
                     model.dwid = "000000";
                     model.zt = 0;
                     model.cjrq = DateTime.Now;
-                    model.cjr = jsonInfo["cjr"] == null ? string.Empty : ((object)jsonInfo["cjr"]).ToString();
-                    model.cjrid = jsonInfo["cjrid"] == null ? string.Empty : ((object)jsonInfo["cjrid"]).ToString();
+                    model.cjr = jsonInfo["cjr"] == null ? string.Empty : jsonInfo["cjr"].ToString();
+                    model.cjrid = jsonInfo["cjrid"] == null ? string.Empty : jsonInfo["cjrid"].ToString();
                     object objnum = DbHelper.GetSingle("select max(xh) as num from " + ConfigSetting._HT + ".dbo.dm_zsk where yhid='" + model.yhid + "' and dwid='" + model.dwid + "'");
                     if (objnum == null)
                     {
@@ -808,8 +802,8 @@ namespace dmglAction
                     }
                 }
                 model.xqph = jsonInfo["xqph"] == null ? model.xqph : Convert.ToString(jsonInfo["xqph"]).Replace("；", ";").Replace(",", ";").Replace("，", ";");
-                model.publistime = jsonInfo["publistime"] != null && !string.IsNullOrEmpty(((object)jsonInfo["publistime"]).ToString()) ? Convert.ToDateTime(((object)jsonInfo["publistime"]).ToString()) : DateTime.Now;
-                model.sfyc = jsonInfo["sfyc"] == null || string.IsNullOrEmpty(((object)jsonInfo["sfyc"]).ToString()) ? model.sfyc : Convert.ToBoolean(jsonInfo["sfyc"]);
+                model.publistime = jsonInfo["publistime"] != null && !string.IsNullOrEmpty(jsonInfo["publistime"].ToString()) ? Convert.ToDateTime(jsonInfo["publistime"].ToString()) : DateTime.Now;
+                model.sfyc = jsonInfo["sfyc"] == null || string.IsNullOrEmpty(jsonInfo["sfyc"].ToString()) ? model.sfyc : Convert.ToBoolean(jsonInfo["sfyc"]);
                 if (!model.sfyc)
                 {
                     model.yc_author = jsonInfo["yc_author"] == null ? model.yc_author : Convert.ToString(jsonInfo["yc_author"]);
@@ -895,12 +889,12 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-                string zsid = jsonInfo["zsid"] == null ? string.Empty : ((object)jsonInfo["zsid"]).ToString();
-                string type = jsonInfo["type"] == null ? string.Empty : ((object)jsonInfo["type"]).ToString();
+                string zsid = jsonInfo["zsid"] == null ? string.Empty : jsonInfo["zsid"].ToString();
+                string type = jsonInfo["type"] == null ? string.Empty : jsonInfo["type"].ToString();
                 dm_zsk model = bDmzsk.GetModel("000000", zsid);
                 if (model != null)
                 {
-                    string imgBase = jsonInfo["imgBase"] == null ? string.Empty : ((object)jsonInfo["imgBase"]).ToString();
+                    string imgBase = jsonInfo["imgBase"] == null ? string.Empty : jsonInfo["imgBase"].ToString();
                     string thum_src = ImageHelper.Base64toHttpUrl(hr, imgBase, model.zsid, "ZSK");
                     model.viewimgurl = thum_src;
                     model.last_modified = DateTime.Now;
@@ -933,9 +927,9 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-                string zsid = jsonInfo["zsid"] == null ? string.Empty : ((object)jsonInfo["zsid"]).ToString();
-                string sjid = jsonInfo["sjid"] == null ? string.Empty : ((object)jsonInfo["sjid"]).ToString();
-                string type = jsonInfo["type"] == null ? string.Empty : ((object)jsonInfo["type"]).ToString();
+                string zsid = jsonInfo["zsid"] == null ? string.Empty : jsonInfo["zsid"].ToString();
+                string sjid = jsonInfo["sjid"] == null ? string.Empty : jsonInfo["sjid"].ToString();
+                string type = jsonInfo["type"] == null ? string.Empty : jsonInfo["type"].ToString();
                 dm_zsk model = bDmzsk.GetModel("000000", zsid);
                 if (model != null)
                 {
@@ -1008,9 +1002,9 @@ namespace dmglAction
                 else
                 {
                     string root = "files";
-                    string zsid = (string)Request.Form["zsid"];
-                    string sjid = (string)Request.Form["sjid"];
-                    string type = (string)Request.Form["type"];
+                    string zsid = Request.Form["zsid"];
+                    string sjid = Request.Form["sjid"];
+                    string type = Request.Form["type"];
                     _p = AuthCheck.loginAuthorCheck(Request);
                     string yhid = _p.author.yhid;
                     string dwid = _p.author.dwid;
@@ -1045,11 +1039,11 @@ namespace dmglAction
                                 }
                                 bAdd = true;
                             }
-                            info.infotype = string.IsNullOrEmpty((string)Request.Form["infotype"]) ? info.infotype : Convert.ToString((string)Request.Form["infotype"]);
+                            info.infotype = string.IsNullOrEmpty(Request.Form["infotype"]) ? info.infotype : Convert.ToString(Request.Form["infotype"]);
                             //保存附件到本地
                             JObject ObjData = await ywAction.FileUploadSave(Request, file, root, DateTime.Now.ToString("yyyyMMdd") + "_" + info.sjid, folder);
-                            info.info = (object)ObjData["url"] == null ? String.Empty : ((object)ObjData["url"]).ToString();
-                            info.bz = (object)ObjData["size"] == null ? String.Empty : ((object)ObjData["size"]).ToString();
+                            info.info = ObjData["url"] == null ? String.Empty : ObjData["url"].ToString();
+                            info.bz = ObjData["size"] == null ? String.Empty : ObjData["size"].ToString();
                             info.last_modified = DateTime.Now;
                             if (bAdd)
                             {
@@ -1111,8 +1105,8 @@ namespace dmglAction
             try
             {
                 JObject jsonInfo = JObject.Parse(Tools.BodyInfoLoad(hr));
-                string groupid = jsonInfo["groupid"] == null ? string.Empty : ((object)jsonInfo["groupid"]).ToString();
-                string type = jsonInfo["type"] == null ? string.Empty : ((object)jsonInfo["type"]).ToString();
+                string groupid = jsonInfo["groupid"] == null ? string.Empty : jsonInfo["groupid"].ToString();
+                string type = jsonInfo["type"] == null ? string.Empty : jsonInfo["type"].ToString();
                 dm_zsk_group model = bDmzskgroup.GetModel("000000", groupid);
                 bool bAdd = false;
                 if (model == null)
@@ -1129,7 +1123,7 @@ namespace dmglAction
                     bAdd = true;
                 }
                 model.groupname = jsonInfo["groupname"] == null ? model.groupname : Convert.ToString(jsonInfo["groupname"]);
-                model.totalnum = jsonInfo["totalnum"] == null || string.IsNullOrEmpty(((object)jsonInfo["totalnum"]).ToString()) ? model.totalnum : Convert.ToInt32(jsonInfo["totalnum"]);
+                model.totalnum = jsonInfo["totalnum"] == null || string.IsNullOrEmpty(jsonInfo["totalnum"].ToString()) ? model.totalnum : Convert.ToInt32(jsonInfo["totalnum"]);
                 model.groupinfo = jsonInfo["groupinfo"] == null ? model.groupinfo : Convert.ToString(jsonInfo["groupinfo"]);
                 model.bz = jsonInfo["bz"] == null ? model.bz : Convert.ToString(jsonInfo["bz"]);
                 if (string.IsNullOrEmpty(model.groupname))
