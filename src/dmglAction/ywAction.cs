@@ -750,7 +750,7 @@ namespace dmglAction
                 string cpid = ObjBody["cpid"] == null ? string.Empty : ObjBody["cpid"].ToString();
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_yw_cpxx", string.IsNullOrEmpty(cpid) ? "add" : "edit");
                 dm_yw_cpxx model = bDmywcpxx.GetModel("000000", cpid);
-                bool Edit = false;
+                bool add = false;
                 if (model == null)
                 {
                     model = new dm_yw_cpxx();
@@ -762,7 +762,7 @@ namespace dmglAction
                     model.cjr = Czy.xm;
                     model.cjrid = Czy.ryid;
                     model.last_modified = DateTime.Now;
-                    Edit = true;
+                    add = true;
                 }
                 model.cpmc = ObjBody["cpmc"] == null ? string.Empty : Convert.ToString(ObjBody["cpmc"]);
                 model.cpsm = ObjBody["cpsm"] == null ? string.Empty : Convert.ToString(ObjBody["cpsm"]);
@@ -793,7 +793,7 @@ namespace dmglAction
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bDmywcpxx.Add(model);
                     }
@@ -1213,7 +1213,7 @@ namespace dmglAction
                     }
                     else
                     {
-                        model.dm = ObjBody["dm"] == null ? model.dm : Convert.ToString((ObjBody["dm"]).ToString());
+                        model.dm = ObjBody["dm"] == null ? model.dm : ObjBody["dm"].ToString();
                         model.mc = ObjBody["mc"] == null ? model.mc : Convert.ToString(ObjBody["mc"]);
                         model.lx = ObjBody["lx"] == null ? model.lx : Convert.ToString(ObjBody["lx"]);
                         model.dqz = ObjBody["dqz"] == null ? model.dqz : Convert.ToString(ObjBody["dqz"]);
@@ -1415,7 +1415,7 @@ namespace dmglAction
                 JObject ObjBody = JObject.Parse(_p.bodyinfo);
                 string zdxmid = ObjBody["zdxmid"] == null ? string.Empty : ObjBody["zdxmid"].ToString();
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "bz_sjzd", "permit");//权限验证
-                bool Edit = false;
+                bool add = false;
                 bz_sjzd_xm model = bBzsjzdxm.GetModel(zdxmid, "000000");
                 if (model == null)
                 {
@@ -1425,7 +1425,7 @@ namespace dmglAction
                     model.zt = 0;
                     model.sd = false;
                     model.ty = false;
-                    Edit = true;
+                    add = true;
                 }
                 model.mc = ObjBody["mc"] == null ? string.Empty : ObjBody["mc"].ToString();
                 model.fzdm = Tools.GetChineseSpell(model.mc);
@@ -1441,7 +1441,7 @@ namespace dmglAction
                 model.xh = ObjBody["xh"] == null ? Convert.ToByte(1) : Convert.ToByte(ObjBody["xh"]);
                 //排序号
                 model.sm = ObjBody["sm"] == null ? string.Empty : ObjBody["sm"].ToString();
-                if (Edit)
+                if (add)
                 {
                     object objnum = DbHelper.GetSingle("select top 1 dm from " + ConfigSetting._US + ".dbo.bz_sjzd_xm where zdlbid='" + model.zdlbid + "' and yhid='000000' and zt=0 order by convert(int,dm) desc");
                     if (objnum != null)
@@ -1480,7 +1480,7 @@ namespace dmglAction
 
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bBzsjzdxm.Add(model);
                     }
@@ -1508,7 +1508,7 @@ namespace dmglAction
             {
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "bz_sjzd", "permit");
                 JObject ObjBody = JObject.Parse(_p.bodyinfo);
-                bool Edit = false;
+                bool add = false;
                 string _zdlbid = ObjBody["zdlbid"] == null ? "" : ObjBody["zdlbid"].ToString();
                 string _pzdlbid = ObjBody["zdlbid_f"] == null ? "" : ObjBody["zdlbid_f"].ToString();
                 string yyid = ObjBody["yyid"] == null ? "" : ObjBody["yyid"].ToString();
@@ -1516,11 +1516,11 @@ namespace dmglAction
                 bz_sjzd_lb pmodel = bBzsjzdlb.GetModel("000000", _pzdlbid);//字典大类
                 if (model == null)
                 {
-                    Edit = true;
+                    add = true;
                     string pzdlbid = pmodel == null ? "-1" : pmodel.zdlbid;
                     model = new bz_sjzd_lb();
                     model.yhid = "000000";
-                    if(Edit)
+                    if(add)
                     {
                         //根据父级代码获取最新分类编码
                         object objnum = DbHelper.GetSingle("select top 1 zdlbid from " + ConfigSetting._US + ".dbo.bz_sjzd_lb where zdlbid_f='" + pzdlbid + "' and yhid='000000' and zt=0 order by convert(bigint,zdlbid) desc");
@@ -1557,7 +1557,7 @@ namespace dmglAction
                     model.bzjb = "zdy";
                 }
                 model.ptzd = ObjBody["ptzd"] != null && Convert.ToBoolean(ObjBody["ptzd"].ToString());
-                model.mc = ObjBody["mc"] == null ? "" : Convert.ToString(ObjBody["mc"].ToString());
+                model.mc = ObjBody["mc"] == null ? "" : ObjBody["mc"].ToString();
                 model.last_modified = DateTime.Now;
                 if (string.IsNullOrEmpty(model.mc))
                 {
@@ -1576,7 +1576,7 @@ namespace dmglAction
 
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bBzsjzdlb.Add(model);
                     }
@@ -1619,8 +1619,8 @@ namespace dmglAction
                 ArrResult = DbHelper.QueryArr("select distinct hyfl as [key],hyfl as title,convert(bit,0) as isLeaf from " + ConfigSetting._US + ".dbo.bz_dwbm where zt=0");//行业分类树
                 foreach (JObject item in ArrResult)//遍历生成树结构
                 {
-                    JArray ArrDwxxModel = arrTreeNode("-1", item["key"].ToString());
-                    item.Add("children", ArrDwxxModel);
+                    JArray children = arrTreeNode("-1", item["key"].ToString());
+                    item.Add("children", children);
                 }
                 _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
@@ -1662,7 +1662,7 @@ namespace dmglAction
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "bz_dwbm", string.IsNullOrEmpty(bmid) ? "add" : "edit");
                 bz_dwbm model = bBzdwbm.GetModel("000000", bmid);
                 bz_dwbm pmodel = bBzdwbm.GetModel("000000", bmid_f);
-                bool Edit = false;
+                bool add = false;
                 if (model == null)
                 {
                     model = new bz_dwbm();
@@ -1685,7 +1685,7 @@ namespace dmglAction
                     model.cjrid = Czy.ryid;
                     model.cjr = Czy.xm;
                     model.last_modified = DateTime.Now;
-                    Edit = true;
+                    add = true;
                 }
                 model.bmmc = ObjBody["bmmc"] == null ? model.bmmc : Convert.ToString(ObjBody["bmmc"]);
                 model.bmxx = ObjBody["bmxx"] == null ? model.bmxx : Convert.ToString(ObjBody["bmxx"]);
@@ -1710,7 +1710,7 @@ namespace dmglAction
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bBzdwbm.Add(model);
                     }
@@ -1718,7 +1718,6 @@ namespace dmglAction
                     {
                         bBzdwbm.Update(model);
                     }
-                    ObjResult = new JObject();
                     ObjResult = JObject.Parse(JsonConvert.SerializeObject(model));
                     ObjResult.Add("key", model.bmid);
                     ObjResult.Add("title", model.bmmc);
@@ -2437,7 +2436,7 @@ namespace dmglAction
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "bz_yydm", "permit");
 
                 bz_yydm model = CoreDLL.bBzyydm.GetModel("000000", yyid);
-                bool Edit = false;
+                bool add = false;
                 if (model == null)
                 {
                     model = new bz_yydm();
@@ -2446,7 +2445,7 @@ namespace dmglAction
                     model.last_modified = DateTime.Now;
                     model.yyid = ObjBody["yyid"] == null ? string.Empty : ObjBody["yyid"].ToString();
                     model.yyzt = "0";
-                    Edit = true;
+                    add = true;
                 }
                 model.yymc = ObjBody["yymc"] == null ? string.Empty : ObjBody["yymc"].ToString();
                 model.icon = ObjBody["icon"] == null ? string.Empty : ObjBody["icon"].ToString();
@@ -2478,7 +2477,7 @@ namespace dmglAction
                 {
                     _p.msg = "已有相同名称的应用存在";
                 }
-                if (Edit)
+                if (add)
                 {
                     List = CoreDLL.bBzyydm.GetModelFilter("000000", " and yyid='" + SqlValue(model.yyid) + "'");
                     if (List.Count > 0)
@@ -2488,7 +2487,7 @@ namespace dmglAction
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         CoreDLL.bBzyydm.Add(model);
                     }
@@ -2607,7 +2606,7 @@ namespace dmglAction
                 string dwid = ObjBody["dwid"] == null ? string.Empty : ObjBody["dwid"].ToString();
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "sj_yw_yhxx", "permit");//权限验证
                 sj_yw_yhxx model = bSjywyhxx.GetModel("000000", dwid);
-                bool Edit = false;
+                bool add = false;
                 if (model == null)
                 {
                     model = new sj_yw_yhxx();
@@ -2618,7 +2617,7 @@ namespace dmglAction
                     model.cjr = Czy.xm;
                     model.cjrid = Czy.ryid;
                     model.ty = false;
-                    Edit = true;
+                    add = true;
                 }
                 model.dwmc = ObjBody["dwmc"] == null ? string.Empty : ObjBody["dwmc"].ToString();
                 model.sjly = ObjBody["sjly"] == null ? string.Empty : ObjBody["sjly"].ToString();
@@ -2659,7 +2658,7 @@ namespace dmglAction
                 {
                     _p.msg = "已有相同名称的产品用户存在";
                 }
-                if (Edit)//新增时判断是否存在同dwid的数据
+                if (add)//新增时判断是否存在同dwid的数据
                 {
                     List = bSjywyhxx.GetModelFilter("000000", " and dwid='" + SqlValue(model.dwid) + "'");
                     if (List.Count > 0)
@@ -2669,7 +2668,7 @@ namespace dmglAction
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bSjywyhxx.Add(model);
                     }
@@ -2830,7 +2829,7 @@ namespace dmglAction
                 {
                     bSjywyhxxywxx.Update(model);
                 }
-                _p.code = "200";
+                _p.code = StatusCode._ok;
                 _p.msg = "数据提交成功";
                 ObjResult = JObject.Parse(JsonConvert.SerializeObject(model));
                 _p.result = ObjResult;
@@ -3028,10 +3027,9 @@ namespace dmglAction
                         try
                         {
                             string filepath = model.wjdz.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace('/', Path.DirectorySeparatorChar);
-                            string file = filepath;
-                            if (File.Exists(file))
+                            if (File.Exists(filepath))
                             {
-                                File.Delete(file);
+                                File.Delete(filepath);
                             }
                         }
                         catch (Exception ex)
@@ -3131,7 +3129,7 @@ namespace dmglAction
                     xzmodel.zt = 0;
                     xzmodel.last_modified = DateTime.Now;
                     bSjywyyxzjl.Add(xzmodel);
-                    _p.code = "200";
+                    _p.code = StatusCode._ok;
                     _p.msg = "数据提交完成";
                     ObjResult = new JObject
                     {
@@ -3164,7 +3162,7 @@ namespace dmglAction
                 JObject ObjBody = JObject.Parse(_p.bodyinfo);
                 string cpid = ObjBody["cpid"] == null ? string.Empty : ObjBody["cpid"].ToString();
                 ArrResult = DbHelper.QueryArr("select distinct wjfl,wjflxh from " + ConfigSetting._US + ".dbo.vw_bbgl_xzjl where zt=0 and cpid='" + SqlValue(cpid) + "' order by wjflxh asc");
-                _p.code = "200";
+                _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
                 _p.result = ArrResult;
             }
@@ -3186,7 +3184,7 @@ namespace dmglAction
                 string cpid = ObjBody["cpid"] == null ? string.Empty : ObjBody["cpid"].ToString();
                 string wjfl = ObjBody["wjfl"] == null ? string.Empty : ObjBody["wjfl"].ToString();
                 ArrResult = DbHelper.QueryArr("select * from " + ConfigSetting._US + ".dbo.vw_bbgl_xzjl where zt=0 and cpid='" + SqlValue(cpid) + "' and wjfl='" + SqlValue(wjfl) + "'  order by xzrq desc");
-                _p.code = "200";
+                _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
                 _p.result = ArrResult;
             }
@@ -3345,8 +3343,7 @@ namespace dmglAction
         }
         private JArray arrZskList(string yhid, string zsid)
         {
-            JArray lists = DbHelper.QueryArr($"select * from {ConfigSetting._HT}.dbo.dm_zsk_info where zt=0 and yhid='{yhid}' and zsid='{zsid}' order by xh asc");
-            return lists;
+            return DbHelper.QueryArr($"select * from {ConfigSetting._HT}.dbo.dm_zsk_info where zt=0 and yhid='{yhid}' and zsid='{zsid}' order by xh asc");
         }
         public string zskSave()
         {
@@ -3356,7 +3353,7 @@ namespace dmglAction
                 string zsid = ObjBody["zsid"] == null ? string.Empty : ObjBody["zsid"].ToString();
                 AuthHelper.CheckOperator.AppCheckOperator(Czy.czyid, "dm_zsk", string.IsNullOrEmpty(zsid) ? "add" : "edit");
                 dm_zsk model = bDmzsk.GetModel("000000", zsid);
-                bool Edit = false;
+                bool add = false;
                 if (model == null)
                 {
                     model = new dm_zsk();
@@ -3379,7 +3376,7 @@ namespace dmglAction
                         int num = Convert.ToInt32(objnum);
                         model.xh = ++num;
                     }
-                    Edit = true;
+                    add = true;
                 }
                 model.title = ObjBody["title"] == null ? model.title : Convert.ToString(ObjBody["title"]);
                 model.description = ObjBody["description"] == null ? model.description : Convert.ToString(ObjBody["description"]);
@@ -3463,7 +3460,7 @@ namespace dmglAction
                 }
                 if (string.IsNullOrEmpty(_p.msg))
                 {
-                    if (Edit)//数据插入
+                    if (add)//数据插入
                     {
                         bDmzsk.Add(model);
                     }
