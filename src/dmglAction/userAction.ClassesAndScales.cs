@@ -282,17 +282,17 @@ namespace dmglAction {
 
                 foreach ( JObject item1 in ArrResult ) {
 
-                    string tylbfl = ( (JValue)item1["key"] ).ToString();
+                    string tylbfl = item1["key"].ToString();
 
                     JArray arrlb = DbHelper.QueryArr( "select lbid as [key],lbmc as title,convert(bit,1) as isLeaf,lbfl,lbmc,lbdm,jfsm,pfsm,zysx,zf,ty,ty_sm from " + ConfigSetting._EDU + ".dbo.dm_lb where yhid='" + Czy.yhid + "' and lbfl='" + SqlValue( tylbfl ) + "' and zt=0" );
 
                     foreach ( JObject item2 in arrlb ) {
 
-                        JArray arrxm = DbHelper.QueryArr( "select xmid as [key],* from " + ConfigSetting._EDU + ".dbo.dm_lb_xm where yhid='" + Czy.yhid + "' and lbid='" + ((JValue)item2["key"]).ToString() + "' and zt=0 order by xh asc" );
+                        JArray arrxm = DbHelper.QueryArr( "select xmid as [key],* from " + ConfigSetting._EDU + ".dbo.dm_lb_xm where yhid='" + Czy.yhid + "' and lbid='" + item2["key"].ToString() + "' and zt=0 order by xh asc" );
 
                         foreach ( JObject item3 in arrxm ) {
 
-                            JArray arrpfmx = DbHelper.QueryArr( "select pfxid as [key],* from " + ConfigSetting._EDU + ".dbo.dm_lb_xmmx where yhid='" + Czy.yhid + "' and lbid='" + ((JValue)item2["key"]).ToString() + "' and xmid='" + ((JValue)item3["key"]).ToString() + "' and zt=0 order by xh asc" );
+                            JArray arrpfmx = DbHelper.QueryArr( "select pfxid as [key],* from " + ConfigSetting._EDU + ".dbo.dm_lb_xmmx where yhid='" + Czy.yhid + "' and lbid='" + item2["key"].ToString() + "' and xmid='" + item3["key"].ToString() + "' and zt=0 order by xh asc" );
 
                             item3.Add( "pflist", arrpfmx );
 

@@ -78,7 +78,7 @@ namespace dmglAction
                     pModel.dm = pModel.zdlbid.Replace(pModel.zdlbid_f, "");
                     pModel.bzjb = "zdy";
                 }
-                pModel.mc = jb["mc"] == null ? "" : Convert.ToString(jb["mc"].ToString());
+                pModel.mc = jb["mc"] == null ? "" : jb["mc"].ToString();
                 pModel.last_modified = DateTime.Now;
                 if (string.IsNullOrEmpty(pModel.mc))
                 {
@@ -256,8 +256,7 @@ namespace dmglAction
             {
                 _p.msg = ex.Message.ToString();
             }
-            var backinfo = _p.HttpBackObj();
-            return backinfo;
+            return _p.HttpBackObj();
         }
 
         /// <summary>
@@ -285,10 +284,9 @@ namespace dmglAction
                         {
                             //实际删除实体文件
                             var fullPath = pModel.fileurl.Replace(_p._hr.Scheme + "://" + _p._hr.Host.ToString() + "/", "").Replace('/', Path.DirectorySeparatorChar);
-                            var deleteFile = Path.Combine(fullPath);
-                            if (System.IO.File.Exists(deleteFile))
+                            if (System.IO.File.Exists(fullPath))
                             {
-                                System.IO.File.Delete(deleteFile);
+                                System.IO.File.Delete(fullPath);
                             }
                         }
                         catch (Exception ex)
@@ -366,7 +364,7 @@ namespace dmglAction
                         JObject Obj = new JObject();
                         Obj.Add("size", size);
                         Obj.Add("url", _url);
-                        ac((Obj).ToString());
+                        ac(Obj.ToString());
                     }
                 }
                 else
@@ -388,8 +386,7 @@ namespace dmglAction
         /// <returns></returns>
         JArray fileList(string dyb, string dybid)
         {
-            JArray arr = DbHelper.QueryArr("select filetype,filename,fileurl from " + ConfigSetting._EDU + ".dbo.sj_files_url where yhid='" + Czy.yhid + "' and dwid='" + Czy.dwid + "' and dyb='" + dyb?.Replace("'", "''") + "' and dybid='" + dybid?.Replace("'", "''") + "'");
-            return arr;
+            return DbHelper.QueryArr("select filetype,filename,fileurl from " + ConfigSetting._EDU + ".dbo.sj_files_url where yhid='" + Czy.yhid + "' and dwid='" + Czy.dwid + "' and dyb='" + dyb?.Replace("'", "''") + "' and dybid='" + dybid?.Replace("'", "''") + "'");
         }
 
         /// <summary>
@@ -402,10 +399,10 @@ namespace dmglAction
             {
                 //检索条件
                 string str = " and syzt=1 ";
-                var luomu = Tools.GetDqid_xq(Czy.czyjb, Czy.dqid);
-                if (!string.IsNullOrEmpty(luomu))
+                string dqid = Tools.GetDqid_xq(Czy.czyjb, Czy.dqid);
+                if (!string.IsNullOrEmpty(dqid))
                 {
-                    str += " and dqid like '" + luomu + "%'";
+                    str += " and dqid like '" + dqid + "%'";
                 }
                 //检索
                 ArrResult = new JArray();

@@ -227,10 +227,10 @@ namespace dmglAction
                 CheckOperator.AppCheckOperator(Czy.czyid, "dm_qxgl_js", "browse");
                 JObject info = JObject.Parse(_p.bodyinfo);
                 string jsid = info["jsid"] == null ? string.Empty : info["jsid"].ToString();
-                dm_qxgl_js zjsModel = bDmqxgljs.GetModel(jsid, Czy.yhid);
-                if(zjsModel!=null)
+                dm_qxgl_js jsModel = bDmqxgljs.GetModel(jsid, Czy.yhid);
+                if(jsModel!=null)
                 {
-                    _p.result = objQxinfoData(zjsModel);
+                    _p.result = objQxinfoData(jsModel);
                     _p.code = StatusCode._ok;
                     _p.msg = "数据读取成功";
                 }
@@ -514,7 +514,7 @@ namespace dmglAction
                                 }
                                 if (!string.IsNullOrEmpty(delyyid))
                                 {
-                                    arr.Add("delete " + ConfigSetting._US + ".dbo.dm_qxgl_js_glmk where yhid='" + jsModel.yhid + "' and jsid='" + jsModel.jsid + "' and yyid in (" + delyyid.TrimEnd(',').ToString() + ")");
+                                    arr.Add("delete " + ConfigSetting._US + ".dbo.dm_qxgl_js_glmk where yhid='" + jsModel.yhid + "' and jsid='" + jsModel.jsid + "' and yyid in (" + delyyid.TrimEnd(',') + ")");
                                 }
                             }
                             else

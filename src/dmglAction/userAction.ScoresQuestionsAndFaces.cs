@@ -374,7 +374,7 @@ namespace dmglAction
                     where += " and dqid like '" + dqid + "%'";
                 }
                 ArrResult = new JArray();
-                JObject Last = new JObject {
+                JObject dwobj = new JObject {
                         { "value", Czy.dwid},
                         { "label", Czy.dwmc},
                         {"key",Czy.dwid },
@@ -382,7 +382,7 @@ namespace dmglAction
                         {"dwjb",Czy.dwjb},
                         {"sjlx","dw" }
                 };
-                ArrResult.Add(Last);
+                ArrResult.Add(dwobj);
                 ArrResult.Merge(bDmdwdm.arrcomdwList(Czy.dwid, Czy.yhid, where));
                 StringBuilder sbInfo = new StringBuilder();
                 if (jb["wtfl"] != null)
@@ -395,16 +395,16 @@ namespace dmglAction
                 foreach (JObject item in ArrResult)
                 {
                     //问题分类
-                    JArray Notice = DbHelper.QueryArr("select distinct wtfl as title,wtfl as [key],convert(bit,0) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and dwid='" + EscapeSqlValue(item["key"].ToString()) + "' and zt=0" + sbInfo.ToString());
+                    JArray arrwtfl = DbHelper.QueryArr("select distinct wtfl as title,wtfl as [key],convert(bit,0) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and dwid='" + EscapeSqlValue(item["key"].ToString()) + "' and zt=0" + sbInfo.ToString());
                     //分类下的问题
-                    foreach (JObject itemx in Notice)
+                    foreach (JObject itemx in arrwtfl)
                     {
                         string wtfl = itemx["key"].ToString();
-                        JArray Comments = DbHelper.QueryArr("select wtid as [key],wtlr as title,wtda,xh,convert(bit,1) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and wtfl='" + EscapeSqlValue(wtfl) + "' and dwid='" + EscapeSqlValue(item["key"].ToString()) + "' and zt=0" + sbInfo.ToString() + " order by xh asc");
-                        itemx.Add("children", Comments);
+                        JArray arrwt = DbHelper.QueryArr("select wtid as [key],wtlr as title,wtda,xh,convert(bit,1) as isLeaf from " + ConfigSetting._EDU + ".dbo.dm_wtjd where yhid='" + Czy.yhid + "' and wtfl='" + EscapeSqlValue(wtfl) + "' and dwid='" + EscapeSqlValue(item["key"].ToString()) + "' and zt=0" + sbInfo.ToString() + " order by xh asc");
+                        itemx.Add("children", arrwt);
                     }
 
-                    item.Add("children", Notice);
+                    item.Add("children", arrwtfl);
                 }
                 _p.code = StatusCode._ok;
                 _p.msg = "数据读取成功";
@@ -446,7 +446,6 @@ namespace dmglAction
                 om.xh = jb["xh"] == null ? DefaultValue.DefaultValueForInt : Convert.ToInt32(jb["xh"]);
                 om.wtlr = jb["wtlr"] == null ? string.Empty : Convert.ToString(jb["wtlr"]);
                 om.wtda = jb["wtda"] == null ? string.Empty : Convert.ToString(jb["wtda"]);
-                om.bz = jb["bz"] == null ? string.Empty : Convert.ToString(jb["bz"]);
                 om.bz = jb["bz"] == null ? string.Empty : Convert.ToString(jb["bz"]);
                 om.last_modified = DateTime.Now;
                 StringBuilder sbInfo = new StringBuilder();
@@ -696,10 +695,10 @@ namespace dmglAction
                     else
                     {
                         string currentDir = Directory.GetCurrentDirectory();
-                        string root = string.IsNullOrEmpty((string)_p._hr.Query["root"]) ? "files" : (string)_p._hr.Query["root"];
-                        string folder = string.IsNullOrEmpty((string)_p._hr.Query["folder"]) ? "zip" : (string)_p._hr.Query["folder"];
+                        string root = string.IsNullOrEmpty(_p._hr.Query["root"]) ? "files" : (string)_p._hr.Query["root"];
+                        string folder = string.IsNullOrEmpty(_p._hr.Query["folder"]) ? "zip" : (string)_p._hr.Query["folder"];
                         string extendName = Path.GetExtension(file.FileName);
-                        string bjid = (string)_p._hr.Query["bjid"];
+                        string bjid = _p._hr.Query["bjid"];
                         string yhid = Czy.yhid;
                         string dwid = Czy.dwid;
                         FileUploadSave(file, root, Guid.NewGuid().ToString("N") + "_", folder, extendName, (info) =>
@@ -727,9 +726,9 @@ namespace dmglAction
                                     string houzhui = Path.GetExtension(fi.Name);
                                     string fname = fi.Name;
                                     string fullname = fi.FullName;
-                                    string[] xh = fname.Replace("-", "_").Split('_');
-                                    string xm = xh[0];//获取姓名
-                                    string xhs = xh[1].Replace(houzhui, "");//获取学号
+                                    string[] fnameArr = fname.Replace("-", "_").Split('_');
+                                    string xm = fnameArr[0];//获取姓名
+                                    string xhs = fnameArr[1].Replace(houzhui, "");//获取学号
                                     File.Move(fullname, Path.Combine(path1, fname), true);
                                     #region 数据库写入
                                     ArrayList arrlist = new ArrayList();
@@ -739,7 +738,6 @@ namespace dmglAction
                                         sj_xx_xsxx ox = Xsxx[0];
                                         //文件写入
                                         sj_files_url ou = new sj_files_url();
-                                        ou = new sj_files_url();
                                         ou.yhid = yhid;
                                         ou.fileid = Tools.GetTableid(dwid);
                                         ou.dwid = dwid;

@@ -151,7 +151,7 @@ namespace dmglAction
                 string b_fields = "*,''" + SqlLiteral(SqlLiteral(pzlx)) + "'' as pzlx";
                 string tables = pzlx == "pri" ? ConfigSetting._US + ".dbo." + "dm_xtsz_local xtsz" : ConfigSetting._US + ".dbo." + "dm_xtsz xtsz";
                 string order = " order by sjid asc";
-                this.ObjResult = DbHelper.PagerSearch(this._current, this._pageSize, fields, b_fields, tables, w_sql.ToString(), order);
+                this.ObjResult = DbHelper.PagerSearch(this._current, this._pageSize, fields, b_fields, tables, w_sql, order);
                 this._p.code = OtherHelper.StatusCode._ok;
                 this._p.msg = "数据获取成功";
                 this._p.result = this.ObjResult;
@@ -459,7 +459,6 @@ namespace dmglAction
         {
             try
             {
-                this.ArrResult = new JArray();
                 this.ArrResult = DbHelper.QueryArr("select distinct lb.yyid as [key],lb.yyid,yymc as title,'-1' as pid from " + ConfigSetting._US + ".dbo." + "dm_sjzd_lb lb where lb.zt=0 and lb.yhid='" + Czy.yhid + "'");
                 foreach (JObject item in this.ArrResult)
                 {
@@ -560,18 +559,18 @@ namespace dmglAction
                     }
                     else
                     {
-                        string sjid = _JObj["zdxmid"].ToString();
-                        var model = CoreDLL.bDmsjzdxm.GetModel(sjid, Czy.yhid);
+                        string zdxmid = _JObj["zdxmid"].ToString();
+                        var model = CoreDLL.bDmsjzdxm.GetModel(zdxmid, Czy.yhid);
                         if (model != null)
                         {
-                            bool isse = false;
+                            bool issd = false;
                             var lbmodel = CoreDLL.bDmsjzdlb.GetModel(Czy.yhid, model.zdlbid);
                             if (lbmodel != null)
                             {
-                                isse = lbmodel.sd;
+                                issd = lbmodel.sd;
                             }
 
-                            if (!isse)
+                            if (!issd)
                             {
                                 if (state == "delete")
                                 {

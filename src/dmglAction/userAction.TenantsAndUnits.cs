@@ -500,9 +500,9 @@ namespace dmglAction
                 M.bz = jo["bz"] == null ? string.Empty : Convert.ToString(jo["bz"]);
                 if (newMark)
                 {
-                    string strXzhError = xlhCheck(M.yhid);//序列号检测
-                    _p.msg = strXzhError;
-                    M.syzt = string.IsNullOrEmpty(strXzhError) ? true : false;
+                    string strXlhError = xlhCheck(M.yhid);//序列号检测
+                    _p.msg = strXlhError;
+                    M.syzt = string.IsNullOrEmpty(strXlhError) ? true : false;
 
                 }
 
